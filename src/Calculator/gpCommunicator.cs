@@ -17,6 +17,7 @@ using System.Windows.Controls;
 using Wasabi;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Symbolics;
+using Expression = MathNet.Symbolics.Expression;
 
 
 namespace Calculator

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Calculator.CalFile;
+using static Calculator.CalFile;
 using System.Collections;
 
 namespace Wasabi

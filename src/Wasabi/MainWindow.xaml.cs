@@ -19,11 +19,12 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Symbolics;
 using System.Data;
 using System.Windows.Data;
-using Wasabi.Calculator;
+using Calculator;
 
 namespace Wasabi
 {
     using Infix = MathNet.Symbolics.Infix;
+    using Expression = MathNet.Symbolics.Expression;
 
     /// <summary>
     /// MainWindow.xaml の相互作用ロジック
@@ -1378,7 +1379,7 @@ namespace Wasabi
 
         private void btn_matlab_Click(object sender, RoutedEventArgs e)
         {
-            Wasabi.Calculator.Utility.pre_Matlab_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
+            Calculator.Utility.pre_Matlab_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%%");
@@ -1491,7 +1492,7 @@ namespace Wasabi
 
         private void btn_tex_Click(object sender, RoutedEventArgs e)
         {
-            Wasabi.Calculator.Utility.pre_Tex_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
+            Calculator.Utility.pre_Tex_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
 
             StringBuilder sb = new StringBuilder();
             //begin
@@ -1739,7 +1740,7 @@ namespace Wasabi
 
         private void btn_scilab_Click(object sender, RoutedEventArgs e)
         {
-            Wasabi.Calculator.Utility.pre_Matlab_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
+            Calculator.Utility.pre_Matlab_Optimize_string(cf.L_List, cf.R_List, cf.C_List, cf.E_List);
 
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("//////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////////");
