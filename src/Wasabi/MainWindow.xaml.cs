@@ -1170,7 +1170,7 @@ namespace Wasabi
                 // If no KCL equation holds i_R by itself, the first equation that contains it is
                 // used, with the same cancel-and-retry handling as for node voltages. Otherwise
                 // the equation where it stands alone is substituted directly.
-                List<_indexer> current_scale3 = cal.findSingleCurrentbyNameinKCLeq("i_" + Rel);
+                List<_indexer> current_scale3 = cal.findSingleCurrentbyNameinKCLeq(Rel);
                 if (current_scale3.Count == 0)
                 {
                     while (true)
