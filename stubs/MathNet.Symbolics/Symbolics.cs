@@ -343,7 +343,8 @@ namespace MathNet.Symbolics
                     var text = Print(first);
                     foreach (var t in x.Args.Where(a => a != first))
                     {
-                        text += t.IsNegative ? " - " + Print(Operators.multiply(Operators.minusOne, t)) : " + " + Print(t);
+                        var n = Operators.multiply(Operators.minusOne, t);
+                        text += !t.IsNegative ? " + " + Print(t) : n.Kind == Expression.K.Sum ? " - (" + Print(n) + ")" : " - " + Print(n);
                     }
                     return text;
             }
