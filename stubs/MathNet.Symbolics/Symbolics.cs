@@ -72,6 +72,11 @@ namespace MathNet.Symbolics
             coef = Int(1); rest = this;
         }
 
+        internal Expression Negate()
+        {
+            return Mul(new[] { Int(-1), this });
+        }
+
         internal bool IsNegative
         {
             get { Expression c, r; Split(out c, out r); return c.Num.Sign < 0; }
@@ -116,7 +121,7 @@ namespace MathNet.Symbolics
                 // A sum base is kept with a positive leading term, so a - b and b - a share one base.
                 if (b.Kind == K.Sum && b.Args[0].IsNegative)
                 {
-                    b = Add(b.Args.Select(a => Mul(new[] { Int(-1), a })));
+                    b = Add(b.Args.Select(a => a.Negate()));
                     if (e % 2 != 0) cn = -cn;
                 }
                 int old;
@@ -290,7 +295,6 @@ namespace MathNet.Symbolics
                     else if (d.Is(den)) num = Operators.add(num, n);
                     else { num = Operators.add(Operators.multiply(num, d), Operators.multiply(n, den)); den = Operators.multiply(den, d); }
                 }
-                num = Algebraic.Expand(num);
             }
             else if (x.Kind == Expression.K.Power)
             {
@@ -339,12 +343,17 @@ namespace MathNet.Symbolics
                 case Expression.K.Number: return x.Den.IsOne ? x.Num.ToString() : x.Num + "/" + x.Den;
                 case Expression.K.Sum:
                     var first = x.Args.FirstOrDefault(a => !a.IsNegative);
-                    if (first == null) return "-(" + Print(Operators.multiply(Operators.minusOne, x)) + ")";
+                    if (first == null) return "-(" + Print(x.Negate()) + ")";
                     var text = Print(first);
                     foreach (var t in x.Args.Where(a => a != first))
                     {
-                        var n = Operators.multiply(Operators.minusOne, t);
-                        text += !t.IsNegative ? " + " + Print(t) : n.Kind == Expression.K.Sum ? " - (" + Print(n) + ")" : " - " + Print(n);
+                        if (!t.IsNegative)
+                        {
+                            text += " + " + Print(t);
+                            continue;
+                        }
+                        var n = t.Negate();
+                        text += n.Kind == Expression.K.Sum ? " - (" + Print(n) + ")" : " - " + Print(n);
                     }
                     return text;
             }
