@@ -15,11 +15,6 @@ namespace Wasabi.Tests
     {
         readonly CalCore cal = new CalCore(null, null);
 
-        static List<string> L(params string[] items)
-        {
-            return items.ToList();
-        }
-
         [Fact]
         public void Line_Parser_splits_signs_scalars_and_sides()
         {
@@ -103,7 +98,7 @@ namespace Wasabi.Tests
         [Fact]
         public void findSingleNodebyNameinEqList_finds_one_to_one_equations_and_already_substituted_node_drops_repeats()
         {
-            cal.build_eq_PD(new List<string> { "v_R1 = v_N1", "v_C1 - v_N2 = 0", "v_R2 = v_N1", "v_R3 = v_N2" });
+            cal.build_eq_PD(L("v_R1 = v_N1", "v_C1 - v_N2 = 0", "v_R2 = v_N1", "v_R3 = v_N2"));
             cal.node_element_List = L("N2", "N1");
 
             var found = cal.findSingleNodebyNameinEqList(true);
@@ -118,7 +113,7 @@ namespace Wasabi.Tests
         [Fact]
         public void findSingleCurrentbyNameinKCLeq_keeps_equations_of_two_terms()
         {
-            cal.build_eq_KCL(new List<string> { "i_I1 + i_R1 = i_C1", "i_R1 = i_L1" });
+            cal.build_eq_KCL(L("i_I1 + i_R1 = i_C1", "i_R1 = i_L1"));
 
             var found = cal.findSingleCurrentbyNameinKCLeq("R1");
 

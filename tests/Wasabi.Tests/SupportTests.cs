@@ -27,7 +27,7 @@ namespace Wasabi.Tests
 
             Assert.Equal(M("-R1/L1, -1/L1", " 1/C1, 0"), gp.MatrixParserfromGP("[-R1/L1, -1/L1; 1/C1, 0]"));
             Assert.Equal(M("(-1/R1)"), gp.MatrixParserfromGP("Mat(-1/R1)".Remove(0, 3)));
-            Assert.Equal(new List<string> { "a", " b" }, gp.VectorParserfromGP("[a; b]"));
+            Assert.Equal(L("a", " b"), gp.VectorParserfromGP("[a; b]"));
             Assert.Empty(gp.VectorParserfromGP(""));
         }
 
@@ -39,8 +39,8 @@ namespace Wasabi.Tests
             Assert.Equal("[a,b;c,d]", gp.toGPMatrix(M("a,b", "c,d")));
             Assert.Equal("[x]", gp.toGPMatrix(M("x")));
             Assert.Equal("x", gp.toGPMatrix(M("x"), true));
-            Assert.Equal("[a;b]", gp.toGPMatrix(new List<string> { "a", "b" }, true));
-            Assert.Equal("a", gp.toGPMatrix(new List<string> { "a" }, true));
+            Assert.Equal("[a;b]", gp.toGPMatrix(L("a", "b"), true));
+            Assert.Equal("a", gp.toGPMatrix(L("a"), true));
         }
 
         [Fact]
@@ -61,16 +61,16 @@ namespace Wasabi.Tests
 
             Assert.Equal("Calculation_Failed ('Command')...", gp.cmd_to_GP(folder.Path + "fail.txt", "1/0", ""));
             Assert.Throws<Exception>(() => gp.cmd_to_GP("1/0"));
-            Assert.Equal("Calculation_Failed ('Solve')...", gp.toGPSolve(M("0"), M("1"), M("1"), new List<string> { "x" }, new List<string> { "y" }, new List<string> { "u" }));
+            Assert.Equal("Calculation_Failed ('Solve')...", gp.toGPSolve(M("0"), M("1"), M("1"), L("x"), L("y"), L("u")));
         }
 
         [Fact]
         public void IsFreeParams_compares_the_rank_without_the_assumed_columns()
         {
-            var names = new List<string> { "a", "b" };
+            var names = L("a", "b");
 
-            Assert.True(DotNetNumerics.IsFreeParams(M("1,1", "2,2"), names, new List<string> { "a" }));
-            Assert.False(DotNetNumerics.IsFreeParams(M("1,0", "0,1"), names, new List<string> { "a" }));
+            Assert.True(DotNetNumerics.IsFreeParams(M("1,1", "2,2"), names, L("a")));
+            Assert.False(DotNetNumerics.IsFreeParams(M("1,0", "0,1"), names, L("a")));
         }
 
         [Fact]
