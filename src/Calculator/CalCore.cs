@@ -707,9 +707,8 @@ namespace Calculator
         #region Mathematics Go on
 
         /// <summary>
-        /// Each equation is recast by solving for the term "0" after one is appended to its left
-        /// side. This also changes the caller's equation. Equations that already read "x = 0" are
-        /// added twice.
+        /// Each equation is recast by solving for the term "0" after one is appended to a copy of
+        /// its left side. Equations that already read "x = 0" are kept as they are.
         /// </summary>
         public List<eqLine> zero_equals(List<eqLine> eq)
         {
@@ -717,10 +716,12 @@ namespace Calculator
             foreach (var element in eq) {
                 if(element.left.Count == 1 && element.left[0].element == "0" || element.right.Count == 1 && element.right[0].element == "0") {
                     ret.Add(element);
+                    continue;
                 }
                     
-                element.left.Add(new term("0", 1, "1"));
-                eqLine tmp = termA_equals_any(element, new term("0", 1, "1"));
+                eqLine appended = new eqLine(new term("0", 1, "1"), element.right);
+                appended.left.InsertRange(0, element.left);
+                eqLine tmp = termA_equals_any(appended, new term("0", 1, "1"));
                 swap_term_List(ref tmp.left, ref tmp.right);
                 ret.Add(tmp);
 
@@ -992,16 +993,15 @@ namespace Calculator
                 C_matrix.Add(tmp);
             }
 
-            StringBuilder builder = new StringBuilder();
+            StringBuilder builder = new StringBuilder("G11*w+");
             for (int i = 0; i < K.Count; i++) {
                 builder.AppendFormat("{0}*({1})*({2}) +",gp.toGPVector(GetColumnVector(C_matrix,i)),K[i],m_equals_B_mul_w[i]);
             }
-            // Drops the trailing '+' left by the loop. If K is empty, this removes the trailing
-            // '*' of "G11*w" instead.
+            // Drops the trailing '+' left by the loop, or the one after "G11*w" if K is empty.
             builder.Remove(builder.Length - 1,1);
 
 
-            string latter_part_of_r_equation = "G11*w+" + builder.ToString();
+            string latter_part_of_r_equation = builder.ToString();
             string declare_w = beginning_part_of_r_equation +  ";w=" + gp.toGPMatrix(w,false) +";";
 
             return gp.VectorParserfromGP(gp.cmd_to_GP(gp.tmp_path + gp.tmp_str,latter_part_of_r_equation, declare_w));
@@ -1189,9 +1189,8 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Returns the first row from start on with exactly one non-"0" entry, giving the position
-        /// of the last "1" seen up to that point. That position can come from an earlier row or be
-        /// {-1,-1}, so callers check both fields.
+        /// Returns the position of the only non-"0" entry in the first row from start on that has
+        /// exactly one, or {-1,-1} when no row has, so callers check both fields.
         /// </summary>
         public int[] Find_Single_Flagged_Row(List<List<string>> mat, List<string> Row, List<string> Column, List<string> R_List, int start)
         {
@@ -1205,9 +1204,6 @@ namespace Calculator
                     if (mat[i][j] != "0")//0じゃないとき
                     {
                         flag++;
-                    }
-
-                    if (mat[i][j] == "1") {
                         ret[0] = i;
                         ret[1] = j;
                     }
@@ -1217,7 +1213,7 @@ namespace Calculator
                     return ret;
                 }
             }
-            return ret;
+            return new int[2] { -1, -1 };
         }
 
         public bool Is_this_R(List<string> Row, List<string> Column, int[] r_c, List<string> R_List)
@@ -1531,8 +1527,7 @@ namespace Calculator
 
 
         /// <summary>
-        /// Returns every term name found. Each name is added before it is checked, so the check
-        /// always matches.
+        /// Returns every term name found, and as overlaps the names already seen before.
         /// </summary>
         public eqLine_info analysis_eqLine(List<eqLine> _eq)
         {
@@ -1540,21 +1535,21 @@ namespace Calculator
             List<string> overlap_name_store = new List<string>();
             for (int i = 0; i < _eq.Count; i++) {
                 for (int j = 0; j < _eq[i].left.Count; j++) {
-                    termname_store.Add(_eq[i].left[j].element);
                     if (nameInlist(termname_store, _eq[i].left[j].element)) {
                         overlap_name_store.Add(_eq[i].left[j].element);
                     }
+                    termname_store.Add(_eq[i].left[j].element);
                 }
 
                 for (int j = 0; j < _eq[i].right.Count; j++) {
-                    termname_store.Add(_eq[i].right[j].element);
                     if (nameInlist(termname_store, _eq[i].right[j].element)) {
                         overlap_name_store.Add(_eq[i].right[j].element);
                     }
+                    termname_store.Add(_eq[i].right[j].element);
                 }
             }
 
-            return new eqLine_info() { term_name = termname_store, overlap_term_name = termname_store };
+            return new eqLine_info() { term_name = termname_store, overlap_term_name = overlap_name_store };
         }
 
         public eqLine_info analysis_eqLine(eqLine _eq)
@@ -1563,20 +1558,20 @@ namespace Calculator
             List<string> overlap_name_store = new List<string>();
 
             for (int j = 0; j < _eq.left.Count; j++) {
-                termname_store.Add(_eq.left[j].element);
                 if (nameInlist(termname_store, _eq.left[j].element)) {
                     overlap_name_store.Add(_eq.left[j].element);
                 }
+                termname_store.Add(_eq.left[j].element);
             }
 
             for (int j = 0; j < _eq.right.Count; j++) {
-                termname_store.Add(_eq.right[j].element);
                 if (nameInlist(termname_store, _eq.right[j].element)) {
                     overlap_name_store.Add(_eq.right[j].element);
                 }
+                termname_store.Add(_eq.right[j].element);
             }
 
-            return new eqLine_info() { term_name = termname_store, overlap_term_name = termname_store };
+            return new eqLine_info() { term_name = termname_store, overlap_term_name = overlap_name_store };
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Text.RegularExpressions;
 using Wasabi;
 
 namespace Calculator
@@ -331,7 +332,7 @@ namespace Calculator
                 if (ln[i] != "" && ln[i][0] != '*')
                 {
                     // Each symbol line becomes comma-separated text with brackets removed, e.g.
-                    // "[v_R1, i_R1]" gives "v_R1, i_R1,".
+                    // "[v_R1, i_R1]" gives "v_R1, i_R1,"; the split below drops the spaces.
                     Symbol_List.Append(ln[i].Replace("[", "").Replace("]", "") + ",");
                 }
             }
@@ -348,7 +349,7 @@ namespace Calculator
             // Each matrix line ends as one row string; empty entries are dropped so trailing ';'
             // adds no row.
             string[] Matrix_A = MaxtirxA.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-            string[] symbol = Symbol_List.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] symbol = Symbol_List.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
 
             UpdateMatrix(Matrix_A, symbol);
@@ -589,8 +590,8 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Element, node and equation lists are cleared, but All_Ele_List, GND_List, node,
-        /// node_map, NetList, Symbol_List, matrices and Except_Dline are kept.
+        /// Every list that reading a file fills is cleared; GND_List and the matrices, which a read
+        /// replaces, are kept.
         /// </summary>
         public void AllClear()
         {
@@ -601,6 +602,12 @@ namespace Calculator
             V_List.Clear();
             E_List.Clear();
             I_List.Clear();
+            All_Ele_List.Clear();
+            node.Clear();
+            node_map.Clear();
+            NetList.Clear();
+            Symbol_List.Clear();
+            Except_Dline.Clear();
 
 
             eq_Potential_Def.Clear();
@@ -611,17 +618,18 @@ namespace Calculator
 
         }
         /// <summary>
-        /// Removes the node's potential from the potential equations; "+v_" and "-v_" forms go
-        /// first so no stray sign stays behind. Names that share a prefix, such as n1 and n10, are
-        /// also affected.
+        /// Removes the node's potential from the potential equations; "+v_" and "-v_" forms, with
+        /// or without a space after the sign, go first so no stray sign stays behind. Names that
+        /// share a prefix, such as n1 and n10, are told apart.
         /// </summary>
         public void DeleteSecGndNode(string node_name)
         {
+            string potential = "v_" + Regex.Escape(node_name) + @"(?!\w)";
             for (int i = 0; i < eq_Potential_Def.Count; i++)
             {
-                eq_Potential_Def[i] = eq_Potential_Def[i].Replace("+v_" + node_name, "");
-                eq_Potential_Def[i] = eq_Potential_Def[i].Replace("-v_" + node_name, "");
-                eq_Potential_Def[i] = eq_Potential_Def[i].Replace("v_" + node_name, "");
+                eq_Potential_Def[i] = Regex.Replace(eq_Potential_Def[i], @"\+\s*" + potential, "");
+                eq_Potential_Def[i] = Regex.Replace(eq_Potential_Def[i], @"-\s*" + potential, "");
+                eq_Potential_Def[i] = Regex.Replace(eq_Potential_Def[i], potential, "");
             }
             for (int i = 0; i < Node_List.Count; i++)
             {

@@ -108,12 +108,12 @@ namespace Calculator
                         sb.Append(str + " & ");
                     }
                 }
-                // Removes the trailing "& " of the row. The later removal of 2 characters takes
-                // back the last row's "\\" before the closing lines.
+                // Removes the trailing "& " of the row. The later removal takes back the last
+                // row's "\\" and its line break before the closing lines.
                 sb.Remove(sb.Length - 2, 2);
                 sb.AppendLine(@"\\");
             }
-            sb.Remove(sb.Length - 2, 2);
+            sb.Remove(sb.Length - 2 - Environment.NewLine.Length, 2 + Environment.NewLine.Length);
             sb.AppendLine();
             sb.AppendLine(@"\end{array}");
             sb.AppendLine(@"\right]");
@@ -181,6 +181,8 @@ namespace Calculator
                     }
                 }
             }
+            // Longer keys go first, so "L12" is replaced before "L1" can alter it.
+            t_table.Sort((a, b) => b.key.Length - a.key.Length);
             transform_table = true;
         }
 
@@ -189,8 +191,7 @@ namespace Calculator
             if (!transform_table) return target;
 
             string ret = target;
-            // Replacements run in table order on plain substrings, so a key that is a prefix of
-            // another, such as "L1" and "L12", is replaced first and alters the longer one.
+            // Replacements run in table order on plain substrings, longest key first.
             for (int i = 0; i < t_table.Count; i++)
             {
                 ret = ret.Replace(t_table[i].key, t_table[i].value);

@@ -163,7 +163,7 @@ namespace Calculator
         public static string ToString(term single_term, string space = "")
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append(sign_into_str(single_term.sign) + ((single_term.scalar == "1") ? "" : single_term.scalar + "*") + single_term.element + space);
+            sb.Append(sign_into_str(single_term.sign) + ((single_term.scalar == "1") ? "" : "(" + single_term.scalar + ")*") + single_term.element + space);
             string ret = sb.ToString();
             if (ret.Count() > 1 && ret[0] == '+')
             {
@@ -234,9 +234,8 @@ namespace Calculator
             if ((object)t_obj == null)
                 return false;
 
-            // This compares the List references with ==, so two distinct lists holding equal terms
-            // are not equal here.
-            return (left == t_obj.left && right == t_obj.right);
+            // Compares term by term, as operator == does.
+            return this == t_obj;
         }
         public override int GetHashCode()
         {

@@ -75,7 +75,7 @@ namespace Calculator
         {
             // A first run only evaluates the matrix. A result where every entry is "0" gives rank
             // 0 without running matrank.
-            List<List<string>> temp = MatrixParserfromGP(cmd_to_GP(tmp_path + tmp_rank, toGPMatrix(matrix,false)));
+            List<List<string>> temp = MatrixParserfromGP(cmd_to_GP(tmp_path + tmp_rank, toGPMatrix(matrix,false), ""));
             if (IsZero(temp))
             {
                 return 0;
@@ -99,7 +99,9 @@ namespace Calculator
 
             gp.Start();
 
-            gp.StandardInput.WriteLine("A=" + A);
+            // The semicolon keeps GP from echoing the matrix into the output pipe that nobody
+            // reads; a large echo would fill it and block GP.
+            gp.StandardInput.WriteLine("A=" + A + ";");
 
             gp.StandardInput.WriteLine(tmp);
 
@@ -150,14 +152,14 @@ namespace Calculator
             // except_List holds comma-separated column indices left out of A. The default "-1"
             // matches no column, so every column is kept.
             string A = GetPariMatrix(mat, except_List, "A");
-            string tmp = string.Format("write(\"{0}\",matrank(A))", tmp_path + tmp_rank);
+            string tmp = string.Format("write(\"{0}\",matrank(Mat(A)))", tmp_path + tmp_rank);
             tmp = tmp.Replace("\\", @"\\");
 
             System.IO.File.Delete(tmp_path + tmp_rank);
 
             gp.Start();
 
-            gp.StandardInput.WriteLine(A);
+            gp.StandardInput.WriteLine(A + ";");
 
             gp.StandardInput.WriteLine(tmp);
 
@@ -171,7 +173,7 @@ namespace Calculator
         public int getRank(List<List<string>> mat, string except_List = "-1")
         {
             string A = GetPariMatrix(mat, except_List, "A");
-            string tmp = string.Format("matrank(A)");
+            string tmp = string.Format("matrank(Mat(A))");
             // This string has no backslashes, so the Replace leaves it unchanged.
             tmp = tmp.Replace("\\", @"\\");
 
@@ -189,7 +191,7 @@ namespace Calculator
 
             gp.Start();
 
-            gp.StandardInput.WriteLine(matrix_as + "=" + A);
+            gp.StandardInput.WriteLine(matrix_as + "=" + A + ";");
 
             gp.StandardInput.WriteLine(tmp);
 
@@ -239,10 +241,11 @@ namespace Calculator
                 stb.Append(";");
             }
 
-            // This drops the trailing ";" after the last row.
+            // This drops the trailing ";" after the last row, or the "[" of a matrix without rows,
+            // which becomes "[;]", GP's empty matrix.
             stb.Remove(stb.Length - 1, 1);
 
-            stb.Append("]");
+            stb.Append(stb.Length == 0 ? "[;]" : "]");
             return stb.ToString();
         }
 
@@ -751,9 +754,8 @@ namespace Calculator
                     indexof = indexof + p + ",";
                 }
             }
-            // This removes the trailing ",". If no name was found, the string is empty and Remove
-            // throws.
-            indexof = indexof.Remove((indexof.Count()) - 1);
+            // This removes the trailing ",". If no name was found, "-1" keeps every column.
+            indexof = indexof == "" ? "-1" : indexof.Remove((indexof.Count()) - 1);
             return indexof;
         }
 
@@ -791,8 +793,9 @@ namespace Calculator
 
             string A = GetPariMatrix_on_Row(mat, except_List);
 
+            // Mat turns a single remaining row, which GP reads as a vector, into a matrix.
             // If except_List is empty, A is an empty definition and matrank(A) fails in GP.
-            return Convert.ToInt32(cmd_to_GP(tmp_path + tmp_rank, "matrank(A)", A));
+            return Convert.ToInt32(cmd_to_GP(tmp_path + tmp_rank, "matrank(Mat(A))", A));
         }
 
         public string PariVector(string vec_name_list, string m = "F")
@@ -917,7 +920,8 @@ namespace Calculator
             }
             stb.Remove(stb.Length - 1, 1);
 
-            stb.Append("]");
+            // With every row left out this gives "A=[;]", GP's empty matrix, whose rank is 0.
+            stb.Append(stb[stb.Length - 1] == '=' ? "[;]" : "]");
 
             //生成されたPari_GPの行列
             return stb.ToString();

@@ -38,6 +38,8 @@ namespace Wasabi.Tests
             var a = new eqLine(new term("x", 1, "R1 + R2"), new List<term> { new term("y", -1, "1"), new term("z", 1, "2") });
 
             Assert.Equal("(R1 + R2)*x=-y+(2)*z", a.ToString());
+            Assert.Equal("(R1 + R2)*x", eqLine.ToString(new term("x", 1, "R1 + R2")));
+            Assert.Contains(new eqLine(new term("x", 1, "R1 + R2"), new List<term> { new term("y", -1, "1"), new term("z", 1, "2") }), new List<eqLine> { a });
             Assert.True(a == new eqLine(new term("x", 1, "R1 + R2"), new List<term> { new term("y", -1, "1"), new term("z", 1, "2") }));
             Assert.True(a != new eqLine(new term("x", 1, "R1 + R2"), new List<term> { new term("y", 1, "1"), new term("z", 1, "2") }));
             Assert.True(a != new eqLine(new term("x", 1, "R1 + R2"), new List<term> { new term("z", 1, "2"), new term("y", -1, "1") }));
@@ -131,7 +133,26 @@ namespace Wasabi.Tests
         }
 
         [Fact]
-        public void zero_equals_keeps_an_equation_that_reads_x_equals_0_beside_its_recast()
+        public void analysis_eqLine_reports_only_names_seen_before_as_overlaps()
+        {
+            var eqs = new List<eqLine> { cal.Line_Parser("a + b = a"), cal.Line_Parser("b = c") };
+
+            Assert.Equal(L("a", "b"), cal.analysis_eqLine(eqs).overlap_term_name);
+            Assert.Equal(L("a"), cal.analysis_eqLine(eqs[0]).overlap_term_name);
+            Assert.Equal(L("a", "b", "a"), cal.analysis_eqLine(eqs[0]).term_name);
+        }
+
+        [Fact]
+        public void Find_Single_Flagged_Row_gives_the_only_entry_of_the_row_or_minus_one()
+        {
+            var none = L();
+
+            Assert.Equal(new[] { 1, 1 }, cal.Find_Single_Flagged_Row(M("1,1", "0,R1"), none, none, none, 0));
+            Assert.Equal(new[] { -1, -1 }, cal.Find_Single_Flagged_Row(M("1,1", "R1,1"), none, none, none, 0));
+        }
+
+        [Fact]
+        public void zero_equals_keeps_an_equation_that_reads_x_equals_0_once_and_unchanged()
         {
             var cf = new CalFile();
             using (var folder = new Folder())
@@ -144,9 +165,10 @@ namespace Wasabi.Tests
 
             var result = calc.zero_equals(new List<eqLine> { zero, other });
 
-            Assert.Equal(3, result.Count);
+            Assert.Equal(2, result.Count);
             Assert.Same(zero, result[0]);
-            Assert.Equal("0", zero.left.Last().element);
+            Assert.Equal("v_R1-v_N001=0", zero.ToString());
+            Assert.Equal("v_R1=v_N001", other.ToString());
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Calculator;
 using Xunit;
 using static Wasabi.Tests.JobTests;
@@ -52,6 +53,20 @@ namespace Wasabi.Tests
             Assert.Equal(1, gp.getRank(M("0,R1")));
             Assert.Equal(1, gp.getRank(M("1,R1", "2,2*R1")));
             Assert.Equal(2, gp.getRank(M("1,0", "0,R1")));
+        }
+
+        [Fact]
+        public void getRank_CMD_and_getDet_CMD_finish_on_a_matrix_too_large_to_echo()
+        {
+            var gp = folder.Gp;
+            // Debian's /etc/gprc cuts gp's output to 40 lines; gp's own default prints it all.
+            gp.gp.StartInfo.EnvironmentVariables["GPRC"] = folder.Write("gprc", "lines = 0\n");
+            var big = Enumerable.Range(0, 100).Select(i => Enumerable.Range(0, 100).Select(j => (1000000000 + 100 * i + j).ToString()).ToList()).ToList();
+
+            var runs = Task.Run(() => new[] { gp.getRank_CMD(big).ToString(), gp.getRank_CMD(big, "0").ToString(), gp.getDet_CMD(big, "M", "M").Trim() });
+
+            Assert.True(runs.Wait(60000));
+            Assert.Equal(new[] { "2", "2", "0" }, runs.Result);
         }
 
         [Fact]
