@@ -364,9 +364,10 @@ namespace Calculator
         {
 
 
-            // The whole job, ending in quit, goes into a script file. GP then runs it with a
-            // single `read`, so long matrix text never passes through one stdin line.
-            string tmp = string.Format("{0};write(\"{1}\",{2});quit;", _def, _tmp_path, _cmd);
+            // The whole job goes into a script file. GP then runs it with a single `read`, so long
+            // matrix text never passes through one stdin line. GP quits only at the "quit;" sent
+            // after it, so that line never meets a GP that has already exited.
+            string tmp = string.Format("{0};write(\"{1}\",{2});", _def, _tmp_path, _cmd);
 
             tmp = tmp.Replace("\\", @"\\");
 
@@ -413,7 +414,7 @@ namespace Calculator
         {
             string result_Path = tmp_Full_Path;
 
-            string tmp = string.Format("{0};write(\"{1}\",{2});quit;", _def, result_Path, _cmd);
+            string tmp = string.Format("{0};write(\"{1}\",{2});", _def, result_Path, _cmd);
             
             tmp = tmp.Replace("\\", @"\\");
 
