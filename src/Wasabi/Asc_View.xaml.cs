@@ -84,10 +84,10 @@ namespace Wasabi
                     return;
                 }
 
-                // The reload is queued on the window's dispatcher and the timer is then stopped,
-                // so one tick leads to at most one queued reload.
+                // The reload runs on the window's dispatcher before the timer is stopped, so a
+                // read that fails reaches the catch below and the next tick tries again.
                 DUpdAsc UpAsc = new DUpdAsc(UpdateAsc);
-                this.Dispatcher.BeginInvoke(UpAsc, null);
+                this.Dispatcher.Invoke(UpAsc);
 
                 this.WaitingFileReleaseTimer.Stop();
             }
@@ -103,10 +103,12 @@ namespace Wasabi
         {
             // The three lists must be cleared first, because ReadAsc only appends to them.
             // ActualSize is not reset here, so if the file no longer has a SHEET line, the
-            // previous sheet size stays in use.
+            // previous sheet size stays in use. DrawLine resets the canvas to the unscaled sheet
+            // size, so the slider's zoom is applied again after it.
             InitDrawing();
             ReadAsc(AscPath);
             DrawLine();
+            slider_ValueChanged(this.slider, null);
         }
         private void InitDrawing()
         {
@@ -696,6 +698,17 @@ namespace Wasabi
         private void btn_close_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
+        }
+
+        protected override void OnClosed(EventArgs e)
+        {
+            // A closed window stops watching its file, so no reload runs for it.
+            if (this.WatchAsc != null)
+            {
+                this.WatchAsc.Dispose();
+                this.WaitingFileReleaseTimer.Stop();
+            }
+            base.OnClosed(e);
         }
 
         private void btn_Capture_Click(object sender, RoutedEventArgs e)

@@ -318,13 +318,13 @@ namespace Wasabi
                     Calculate_As_Is_existed(cf, pari, tmp);
                 }
 
-                // The export buttons are enabled even when the calculation returned early without
-                // filling rA/rB. They then read cal.rA from this run's new CalCore.
-                btn_matlab.IsEnabled = true;
-                btn_mathematica.IsEnabled = true;
-                btn_tex.IsEnabled = true;
-                btn_transfer.IsEnabled = true;
-                btn_scilab.IsEnabled = true;
+                // The export buttons read cal.rA from this run's new CalCore, so they are enabled
+                // only when the calculation filled it.
+                btn_matlab.IsEnabled = cal.rA.Count > 0;
+                btn_mathematica.IsEnabled = cal.rA.Count > 0;
+                btn_tex.IsEnabled = cal.rA.Count > 0;
+                btn_transfer.IsEnabled = cal.rA.Count > 0;
+                btn_scilab.IsEnabled = cal.rA.Count > 0;
 
                 Enable_Solver();
             }
@@ -780,13 +780,11 @@ namespace Wasabi
                 dt.Columns.Add(new DataColumn(cls[i], typeof(string)));
             }
             List<string> ind = new List<string>();
-            // Each symbol found as a substring of exs is skipped, and the rest label the GP
-            // results in order. Because IndexOf matches substrings, a name contained in a longer
-            // selected name is skipped as well.
+            // Each symbol named in exs is skipped, and the rest label the GP results in order.
             bool work = false;
             for (int i = 0; i < cf.Symbol_List.Count; i++)
             {
-                if (exs.IndexOf(cf.Symbol_List[i]) != -1)
+                if (exs.Split(',').Contains(cf.Symbol_List[i]))
                 {
                     work = true;
                 }
@@ -936,11 +934,10 @@ namespace Wasabi
             Calculator.gpCommunicator pari = new Calculator.gpCommunicator(pari_gp, tmp_path);
 
             //ランクを計算
+            List<List<String>> Combine_Coef_Mat_Matrix = (List<List<string>>)Calculator.DeepCopyUtils.DeepCopy(Combine_Coef_Mat);
             if (Combine_Coef_Mat.Count != pari.getRank(Combine_Coef_Mat))
             {
                 //フルランクの行だけ残す
-                List<List<String>> Combine_Coef_Mat_Matrix = (List<List<string>>)Calculator.DeepCopyUtils.DeepCopy(Combine_Coef_Mat);
-
                 int GuessRank_combine_Coef_Mat = pari.getRank(Combine_Coef_Mat_Matrix);
                 // Greedy row pruning: each pass drops the first row whose removal keeps the rank,
                 // repeating until the row count equals the rank. Each test is a separate PARI/GP
@@ -955,55 +952,55 @@ namespace Wasabi
                         }
                     }
                 } while (Combine_Coef_Mat_Matrix.Count != GuessRank_combine_Coef_Mat);
-
-                List<String> X_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 0, false);
-                List<String> U_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 1, false);
-                List<String> V_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 2, false);
-
-                // The combined matrix is split back by column ranges in X, U, V order, so the
-                // widths must match the vectors used to build it. For example, with 3 X columns
-                // and 2 U columns, U starts at column 3 and V starts at column 5.
-                X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
-                U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
-                V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
-
-                string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
-                List<string> num_parsed = pari.VectorParserfromGP(number_string);
-
-                // Each newline is widened to four blank lines so that the x and u entries line up
-                // with the matrix rows shown in the A and b boxes. The x box is filled from
-                // U_Vector and the u box from V_Vector.
-                text_x.Text = "\r\n" + cal.ToString(U_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
-                text_u.Text = "\r\n" + cal.ToString(V_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
-                List<List<string>> Z_Matrix_tmp = cal.make_CoefMatrix_of_Z(cf.L_List, cf.C_List, cf.E_List, X_Vector);
-
-                string A_Mat = "";
-                string B_Mat = "";
-
-                //どのコイルが依存変数を持つのかが分からない状態で行列演算を済ませて,y'=Ax+Buを求めるのは不可能...
-                pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
-
-                // Cleanup_Mat strips the leading "Mat" wrapper and line breaks from GP output
-                // before the strings are fed back into GP or parsed.
-                A_Mat = Cleanup_Mat(A_Mat);
-                B_Mat = Cleanup_Mat(B_Mat);
-                num_parsed = Cleanup_Mat(num_parsed);
-                pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
-
-
-                cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));
-                cal.rB = pari.MatrixParserfromGP(Cleanup_Mat(B_Mat));
-
-
-
-                text_A.Text = cal.ToString(cal.rA, true, true);
-                text_b.Text = cal.ToString(cal.rB, true, true);
-
-                lblA.Content = String.Format("A({0} × {1})", cal.rA.Count, cal.rA[0].Count);
-                lblb.Content = String.Format("b({0} × {1})", cal.rB.Count, cal.rB[0].Count);
-                lblu.Content = String.Format("u({0} × 1)", V_Vector.Count);
-                lblx.Content = String.Format("x({0} × 1)", U_Vector.Count);
             }
+
+            List<String> X_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 0, false);
+            List<String> U_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 1, false);
+            List<String> V_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 2, false);
+
+            // The combined matrix is split back by column ranges in X, U, V order, so the
+            // widths must match the vectors used to build it. For example, with 3 X columns
+            // and 2 U columns, U starts at column 3 and V starts at column 5.
+            X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
+            U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
+            V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
+
+            string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
+            List<string> num_parsed = pari.VectorParserfromGP(number_string);
+
+            // Each newline is widened to four blank lines so that the x and u entries line up
+            // with the matrix rows shown in the A and b boxes. The x box is filled from
+            // U_Vector and the u box from V_Vector.
+            text_x.Text = "\r\n" + cal.ToString(U_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
+            text_u.Text = "\r\n" + cal.ToString(V_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
+            List<List<string>> Z_Matrix_tmp = cal.make_CoefMatrix_of_Z(cf.L_List, cf.C_List, cf.E_List, X_Vector);
+
+            string A_Mat = "";
+            string B_Mat = "";
+
+            //どのコイルが依存変数を持つのかが分からない状態で行列演算を済ませて,y'=Ax+Buを求めるのは不可能...
+            pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
+
+            // Cleanup_Mat strips the leading "Mat" wrapper and line breaks from GP output
+            // before the strings are fed back into GP or parsed.
+            A_Mat = Cleanup_Mat(A_Mat);
+            B_Mat = Cleanup_Mat(B_Mat);
+            num_parsed = Cleanup_Mat(num_parsed);
+            pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
+
+
+            cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));
+            cal.rB = pari.MatrixParserfromGP(Cleanup_Mat(B_Mat));
+
+
+
+            text_A.Text = cal.ToString(cal.rA, true, true);
+            text_b.Text = cal.ToString(cal.rB, true, true);
+
+            lblA.Content = String.Format("A({0} × {1})", cal.rA.Count, cal.rA[0].Count);
+            lblb.Content = String.Format("b({0} × {1})", cal.rB.Count, cal.rB[0].Count);
+            lblu.Content = String.Format("u({0} × 1)", V_Vector.Count);
+            lblx.Content = String.Format("x({0} × 1)", U_Vector.Count);
         }
 
         private void Calculate_As_Is_existed(Calculator.CalFile cf, String pari_gp, string tmp_path)
@@ -1289,10 +1286,9 @@ namespace Wasabi
 
             // This is the same rank-pruning and A/B extraction as the voltage-source path, but the
             // input vector uses kind 3 from I_List instead of kind 2 from V_List.
+            List<List<String>> Combine_Coef_Mat_Matrix = (List<List<string>>)Calculator.DeepCopyUtils.DeepCopy(Combine_Coef_Mat);
             if (Combine_Coef_Mat.Count != pari.getRank(Combine_Coef_Mat))
             {
-                List<List<String>> Combine_Coef_Mat_Matrix = (List<List<string>>)Calculator.DeepCopyUtils.DeepCopy(Combine_Coef_Mat);
-
                 int GuessRank_combine_Coef_Mat = pari.getRank(Combine_Coef_Mat_Matrix);
                 do
                 {
@@ -1304,45 +1300,45 @@ namespace Wasabi
                         }
                     }
                 } while (Combine_Coef_Mat_Matrix.Count != GuessRank_combine_Coef_Mat);
-
-                List<String> X_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,0, false);
-                List<String> U_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,1, false);
-                List<String> V_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,3, false);
-                X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
-                U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
-                V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
-
-                string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
-                List<string> num_parsed = pari.VectorParserfromGP(number_string);
-
-                text_x.Text = "\r\n" + cal.ToString(U_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
-                text_u.Text = "\r\n" + cal.ToString(V_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
-                List<List<string>> Z_Matrix_tmp = cal.make_CoefMatrix_of_Z(cf.L_List, cf.C_List, cf.E_List, X_Vector);
-
-                string A_Mat = "";
-                string B_Mat = "";
-
-                pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
-
-                A_Mat = Cleanup_Mat(A_Mat);
-                B_Mat = Cleanup_Mat(B_Mat);
-                num_parsed = Cleanup_Mat(num_parsed);
-                pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
-
-
-                cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));
-                cal.rB = pari.MatrixParserfromGP(Cleanup_Mat(B_Mat));
-
-
-
-                text_A.Text = cal.ToString(cal.rA, true, true);
-                text_b.Text = cal.ToString(cal.rB, true, true);
-
-                lblA.Content = String.Format("A({0} × {1})", cal.rA.Count, cal.rA[0].Count);
-                lblb.Content = String.Format("b({0} × {1})", cal.rB.Count, cal.rB[0].Count);
-                lblu.Content = String.Format("u({0} × 1)", V_Vector.Count);
-                lblx.Content = String.Format("x({0} × 1)", U_Vector.Count);
             }
+
+            List<String> X_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,0, false);
+            List<String> U_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,1, false);
+            List<String> V_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,3, false);
+            X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
+            U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
+            V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
+
+            string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
+            List<string> num_parsed = pari.VectorParserfromGP(number_string);
+
+            text_x.Text = "\r\n" + cal.ToString(U_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
+            text_u.Text = "\r\n" + cal.ToString(V_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
+            List<List<string>> Z_Matrix_tmp = cal.make_CoefMatrix_of_Z(cf.L_List, cf.C_List, cf.E_List, X_Vector);
+
+            string A_Mat = "";
+            string B_Mat = "";
+
+            pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
+
+            A_Mat = Cleanup_Mat(A_Mat);
+            B_Mat = Cleanup_Mat(B_Mat);
+            num_parsed = Cleanup_Mat(num_parsed);
+            pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
+
+
+            cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));
+            cal.rB = pari.MatrixParserfromGP(Cleanup_Mat(B_Mat));
+
+
+
+            text_A.Text = cal.ToString(cal.rA, true, true);
+            text_b.Text = cal.ToString(cal.rB, true, true);
+
+            lblA.Content = String.Format("A({0} × {1})", cal.rA.Count, cal.rA[0].Count);
+            lblb.Content = String.Format("b({0} × {1})", cal.rB.Count, cal.rB[0].Count);
+            lblu.Content = String.Format("u({0} × 1)", V_Vector.Count);
+            lblx.Content = String.Format("x({0} × 1)", U_Vector.Count);
         }
 
         private List<String> Cleanup_Mat(List<String> mat)

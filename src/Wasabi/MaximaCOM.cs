@@ -72,6 +72,9 @@ namespace Wasabi
                 "quit();");
             maxima.Start();
             maxima.StandardInput.WriteLine("batch (\"" + in_tmpfile_Path.Replace("\\", "\\\\") + "\");");
+            // Closing standard input ends the process too when an error stops the batch before
+            // quit(); it would otherwise wait at its prompt.
+            maxima.StandardInput.Close();
 
             // Standard output is drained before waiting, so a full output pipe cannot block the
             // child while this side waits for it to exit.

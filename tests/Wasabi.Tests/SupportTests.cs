@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Calculator;
@@ -9,8 +10,8 @@ using static Wasabi.Tests.JobTests;
 namespace Wasabi.Tests
 {
     /// <summary>
-    /// The rules of the PARI/GP bridge, the numeric rank checks, the spanning tree and the deep
-    /// copy that the jobs rest on.
+    /// The rules of the PARI/GP and Maxima bridges, the numeric rank checks, the spanning tree and
+    /// the deep copy that the jobs rest on.
     /// </summary>
     public class SupportTests : IDisposable
     {
@@ -67,6 +68,16 @@ namespace Wasabi.Tests
 
             Assert.True(runs.Wait(60000));
             Assert.Equal(new[] { "2", "2", "0" }, runs.Result);
+        }
+
+        [Fact]
+        public void MaximaCOM_simplifies_and_ends_when_an_error_stops_the_batch()
+        {
+            var maxima = new MaximaCOM { Maxima_Path = "/usr/bin/maxima", in_tmpfile_Path = folder.Path + "in.txt", out_tmpfile_Path = folder.Path + "out.txt" };
+            maxima.Init_maxima();
+
+            Assert.Equal("x+1", maxima.Simplify("(x^2-1)/(x-1)"));
+            Assert.True(Task.Run(() => Assert.Throws<FileNotFoundException>(() => maxima.Send_cmd("1/0"))).Wait(60000));
         }
 
         [Fact]
