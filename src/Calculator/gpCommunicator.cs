@@ -794,8 +794,8 @@ namespace Calculator
 
             string A = GetPariMatrix_on_Row(mat, except_List);
 
-            // Mat turns a single remaining row, which GP reads as a vector, into a matrix.
-            // If except_List is empty, A is an empty definition and matrank(A) fails in GP.
+            // Mat turns a single remaining row, which GP reads as a vector, into a matrix. If
+            // except_List is empty, A is not defined and GP ranks the bare variable A instead.
             return Convert.ToInt32(cmd_to_GP(tmp_path + tmp_rank, "matrank(Mat(A))", A));
         }
 
