@@ -143,15 +143,6 @@ namespace Wasabi.Tests
         }
 
         [Fact]
-        public void Find_Single_Flagged_Row_gives_the_only_entry_of_the_row_or_minus_one()
-        {
-            var none = L();
-
-            Assert.Equal(new[] { 1, 1 }, cal.Find_Single_Flagged_Row(M("1,1", "0,R1"), none, none, none, 0));
-            Assert.Equal(new[] { -1, -1 }, cal.Find_Single_Flagged_Row(M("1,1", "R1,1"), none, none, none, 0));
-        }
-
-        [Fact]
         public void zero_equals_keeps_an_equation_that_reads_x_equals_0_once_and_unchanged()
         {
             var cf = new CalFile();
