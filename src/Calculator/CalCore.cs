@@ -31,10 +31,10 @@ namespace Calculator
         Dictionary<string, string> FSharp_Std;
         int coef_index = 0;
 
-        public CalCore(Dictionary<string, string> _Str_FSharp, Dictionary<string, string> _FSharp_Str)
+        public CalCore(Dictionary<string, string> _Std_FSharp, Dictionary<string, string> _FSharp_Std)
         {
-            Std_FSharp = _Str_FSharp;
-            FSharp_Std = _FSharp_Str;
+            Std_FSharp = _Std_FSharp;
+            FSharp_Std = _FSharp_Std;
         }
 
         public void build_eq_PD(string _eq_PD)
@@ -203,7 +203,7 @@ namespace Calculator
             }
         }
 
-        #region search and cancell
+        #region search and cancel
         /// <summary>
         /// This compares with ==, so unless eqLine overloads that operator it matches only the same
         /// instance.
@@ -424,7 +424,7 @@ namespace Calculator
 
         #region new version substitution of equations
         // 代入式の一般化
-        // subsitute(式リスト,代入対象名称,代入式リスト) -> ()
+        // substitute(式リスト,代入対象名称,代入式リスト) -> ()
 
         /// <summary>
         /// 変数target_term_nameを_insertと置き換える
@@ -432,7 +432,7 @@ namespace Calculator
         /// <param name="_eq_List">検索対象</param>
         /// <param name="target_term_name">置き換える対象の名前</param>
         /// <param name="_insert">代入する対象の名前</param>
-        public void subsitute(ref List<eqLine> _eq_List, string target_term_name, List<term> _insert)
+        public void substitute(ref List<eqLine> _eq_List, string target_term_name, List<term> _insert)
         {
             if (!IsExist(eq_Substitute_List, new eqLine(new term(target_term_name, 1, "1"), _insert))) {
                 eq_Substitute_List.Add(new eqLine(new term(target_term_name, 1, "1"), _insert));
@@ -565,7 +565,7 @@ namespace Calculator
         /// moves them to the left. The pair cancels when, on the same side, the signs differ and
         /// the scalar text matches. If term is a class, the flip changes the stored term in place.
         /// </summary>
-        public bool can_cancell(List<eqLine> _eq,List<_indexer> index){
+        public bool can_cancel(List<eqLine> _eq,List<_indexer> index){
             term term_a;
             if(index[0].left){
                 term_a = _eq[index[0].i_eqList].left[index[0].i_term];
@@ -1160,7 +1160,7 @@ namespace Calculator
 
 
         #region 機能はしてる 右辺に抵抗があるときは無理
-        public void Find_Sereies_Parallel_Connection(List<List<string>> KMatrix, List<string> Row, List<string> Column, List<string> R_List, List<SymbolValue> Coeff_List, List<SymbolValue> Stack)
+        public void Find_Series_Parallel_Connection(List<List<string>> KMatrix, List<string> Row, List<string> Column, List<string> R_List, List<SymbolValue> Coeff_List, List<SymbolValue> Stack)
         {
 
             // Stops at R_List.Count - 1 and only writes the series or parallel verdict to the
@@ -1324,14 +1324,14 @@ namespace Calculator
         }
 
 
-        public string ToString(List<List<string>> matrix,bool space_optmize = true)
+        public string ToString(List<List<string>> matrix,bool space_optimize = true)
         {
             StringBuilder sb = new StringBuilder();
             string default_space = " ";
             int max_length = 0;
 
             //maxを探す
-            if (space_optmize) {
+            if (space_optimize) {
                 foreach (var row in matrix)
                 {
                     foreach (var element in row)
@@ -1346,7 +1346,7 @@ namespace Calculator
 
             foreach (var row in matrix) {
                 foreach (var element in row) {
-                    if (space_optmize) {
+                    if (space_optimize) {
                         sb.Append(element + make_space(max_length - element.Length));
                     }
                     else { 
@@ -1364,7 +1364,7 @@ namespace Calculator
         /// as a fraction only when it has exactly one '/'. A row with no fraction prints only its
         /// middle line, with blank lines around it.
         /// </summary>
-        public string ToString(List<List<string>> matrix, bool space_optmize,bool d2dform)
+        public string ToString(List<List<string>> matrix, bool space_optimize,bool d2dform)
         {
 
             StringBuilder sb = new StringBuilder();
@@ -1372,7 +1372,7 @@ namespace Calculator
             int max_length = 0;
 
             //maxを探す
-            if (space_optmize) {
+            if (space_optimize) {
                 //2で割ったときの余りが合ってもなくても成り立つようにしている。
                 foreach (var row in matrix) {
                     foreach (var element in row) {

@@ -171,16 +171,16 @@ namespace Calculator
         /// For ["R1","C1"] with both set this returns v_R1, i_R1, v_C1, i_C1; without both only the
         /// v names.
         /// </summary>
-        List<string> VI_from_ElementName(List<string> ElementName, string delmiter = "_", bool both = true)
+        List<string> VI_from_ElementName(List<string> ElementName, string delimiter = "_", bool both = true)
         {
             List<string> Result = new List<string>();
 
             for (int i = 0; i < ElementName.Count; i++)
             {
-                Result.Add("v" + delmiter + ElementName[i]); //v or v_
+                Result.Add("v" + delimiter + ElementName[i]); //v or v_
 
                 if(both)
-                    Result.Add("i" + delmiter + ElementName[i]); //i or i_
+                    Result.Add("i" + delimiter + ElementName[i]); //i or i_
             }
             return Result;
         }
@@ -337,18 +337,18 @@ namespace Calculator
                 }
             }
 
-            StringBuilder MaxtirxA = new StringBuilder();
+            StringBuilder Matrix_A_lines = new StringBuilder();
             for (i = start; i < ln.Count(); i++)   //구간 찾기
             {
                 if (ln[i] != "" && ln[i][0] != '*')
                 {
-                    MaxtirxA.Append(ln[i] + ";");
+                    Matrix_A_lines.Append(ln[i] + ";");
                 }
             }
 
             // Each matrix line ends as one row string; empty entries are dropped so trailing ';'
             // adds no row.
-            string[] Matrix_A = MaxtirxA.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] Matrix_A = Matrix_A_lines.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             string[] symbol = Symbol_List.ToString().Replace("[", "").Replace("]", "").Split(new char[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
 

@@ -214,16 +214,16 @@ namespace Calculator
         /// 行列型に変換する関数
         /// </summary>
         /// <param name="matrix"></param>
-        /// <param name="Isschlar"></param>
-        public String toGPMatrix(List<List<string>> matrix,bool Isschlar = false)
+        /// <param name="IsScalar"></param>
+        public String toGPMatrix(List<List<string>> matrix,bool IsScalar = false)
         {
             StringBuilder stb = new StringBuilder();
 
-            // With Isschlar set, a 1x1 matrix is returned as its bare entry. GP then sees a
+            // With IsScalar set, a 1x1 matrix is returned as its bare entry. GP then sees a
             // scalar, not a 1x1 matrix.
             if(matrix.Count == 1 && matrix[0].Count == 1)
             {
-                if (Isschlar)
+                if (IsScalar)
                     return matrix[0][0];
             }
 
@@ -252,13 +252,13 @@ namespace Calculator
         /// <summary>
         /// The list becomes a GP column vector. For example, [a,b] becomes "[a;b]".
         /// </summary>
-        public string toGPMatrix(List<string> matrix, bool Isschlar = false)
+        public string toGPMatrix(List<string> matrix, bool IsScalar = false)
         {
             StringBuilder stb = new StringBuilder();
 
             if (matrix.Count == 1)
             {
-                if (Isschlar)
+                if (IsScalar)
                     return matrix[0];
             }
 
@@ -466,9 +466,9 @@ namespace Calculator
         /// <summary>
         /// The incoming C and D must be GP expressions. They are replaced by F⁻¹·C and F⁻¹·D.
         /// </summary>
-        public void toGPSolve_xdot_eqauls(List<List<string>> _F, List<string> _z, ref string C, ref string D)
+        public void toGPSolve_xdot_equals(List<List<string>> _F, List<string> _z, ref string C, ref string D)
         {
-            // Isschlar is set, so a 1x1 F becomes a scalar and F^(-1) is a plain reciprocal.
+            // IsScalar is set, so a 1x1 F becomes a scalar and F^(-1) is a plain reciprocal.
             string F = toGPMatrix(_F, true);
             string z = toGPMatrix(_z, true);
 
@@ -482,7 +482,7 @@ namespace Calculator
             exC = "F^(-1)*D";
             D = cmd_to_GP(tmp_path + tmp_str, exC, cmd1);
         }
-        public string toGPSolve_xdot_eqauls(List<List<string>> _F, List<string> _z)
+        public string toGPSolve_xdot_equals(List<List<string>> _F, List<string> _z)
         {
             string F = toGPMatrix(_F);
             
@@ -558,15 +558,15 @@ namespace Calculator
         /// <summary>
         /// gpによる結果から行列をパースする
         /// </summary>
-        /// <param name="resul_matrix"></param>
+        /// <param name="result_matrix"></param>
         /// <returns></returns>
-        public List<List<string>> MatrixParserfromGP(string resul_matrix)
+        public List<List<string>> MatrixParserfromGP(string result_matrix)
         {
             List<List<string>> matrix = new List<List<string>>();
 
             // For example, "[1,2;3,4]" becomes [["1","2"],["3","4"]]. Empty rows are kept, but
             // empty column entries are dropped.
-            string[] _mat_row = resul_matrix.Replace("[", "").Replace("]", "").Replace("\n", "").Split(';');
+            string[] _mat_row = result_matrix.Replace("[", "").Replace("]", "").Replace("\n", "").Split(';');
             char[] _cols = { ',' };
 
             List<string> tmp_row;

@@ -725,23 +725,23 @@ namespace Wasabi
             cols = cols.Remove(cols.Count() - 1);
 
             exs = "";
-            List<int> valeus = new List<int>();
+            List<int> values = new List<int>();
             string[] vl = cols.Split(',');
             for (int i = 0; i < vl.Count(); i++)
             {
-                valeus.Add(Convert.ToInt32(vl[i]));
+                values.Add(Convert.ToInt32(vl[i]));
             }
 
-            valeus.Sort(
+            values.Sort(
             delegate(int a, int b)
             {
                 return a - b;
             }
             );
 
-            for (int i = 0; i < valeus.Count; i++)
+            for (int i = 0; i < values.Count; i++)
             {
-                exs = exs + cf.Symbol_List[valeus[i]] + ",";
+                exs = exs + cf.Symbol_List[values[i]] + ",";
             }
 
             exs = exs.Remove(exs.Count() - 1);
@@ -838,7 +838,7 @@ namespace Wasabi
                 if (indexer.Count != 0)
                 {
                     eqLine xx = cal.termA_equals_any(tmp_eq_PD_List[indexer[0].i_eqList], new term("v_" + element_name, 1, "1"));
-                    cal.subsitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
+                    cal.substitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
                     //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
                     tmp_eq_PD_List.RemoveAt(indexer[0].i_eqList);
                 }
@@ -858,7 +858,7 @@ namespace Wasabi
                 eqLine xx = cal.termA_equals_any(cal.eq_KCL_List[cal.vs_current_indexer[0].index[0].i_eqList], new term("i_" + cal.vs_current_indexer[0].element_name, 1, "1"));
 
                 cal.eq_KCL = xx;
-                cal.subsitute(ref tmp_eq_KCL_List, xx.left[0].element, xx.right);
+                cal.substitute(ref tmp_eq_KCL_List, xx.left[0].element, xx.right);
                 //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
                 tmp_eq_KCL_List.RemoveAt(cal.vs_current_indexer[0].index[0].i_eqList);
                 cal.eq_KCL_List = (List<eqLine>)Calculator.DeepCopyUtils.DeepCopy(tmp_eq_KCL_List);
@@ -876,7 +876,7 @@ namespace Wasabi
             foreach (multi_element_indexer lawIndexer in cal.R_indexer)
             {
                 eqLine xx = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
-                cal.subsitute(ref tmp_eq_PD_List2, xx.left[0].element, xx.right);
+                cal.substitute(ref tmp_eq_PD_List2, xx.left[0].element, xx.right);
             }
 
             cal.eq_PD_List = tmp_eq_PD_List2;
@@ -897,8 +897,8 @@ namespace Wasabi
 
                     tmp_Indexs_of_Using_to_remove.Add(tmp_eqKCLlist[0].i_eqList);
 
-                    cal.subsitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
-                    cal.subsitute(ref tmp_eq_KCL_List2, xx.left[0].element, xx.right);
+                    cal.substitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
+                    cal.substitute(ref tmp_eq_KCL_List2, xx.left[0].element, xx.right);
                 }
             }
             List<eqLine> Done_eq_KCL_List = new List<eqLine>();
@@ -924,12 +924,12 @@ namespace Wasabi
             el.AddRange(cal.eq_KCL_List);
 
             //Iは存在しない...無視
-            List<List<string>> X_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 0, false));
-            List<List<string>> U_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 1, false));
-            List<List<string>> V_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 2, false));
+            List<List<string>> X_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 0, false));
+            List<List<string>> U_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 1, false));
+            List<List<string>> V_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.V_List, 2, false));
 
             //上記の行列を統合が最初に行われる.
-            List<List<string>> Combine_Coef_Mat = cal.combine_3matrices(X_coef_maricies, U_coef_maricies, V_coef_maricies);
+            List<List<string>> Combine_Coef_Mat = cal.combine_3matrices(X_coef_matrices, U_coef_matrices, V_coef_matrices);
 
             Calculator.gpCommunicator pari = new Calculator.gpCommunicator(pari_gp, tmp_path);
 
@@ -961,11 +961,11 @@ namespace Wasabi
             // The combined matrix is split back by column ranges in X, U, V order, so the
             // widths must match the vectors used to build it. For example, with 3 X columns
             // and 2 U columns, U starts at column 3 and V starts at column 5.
-            X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
-            U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
-            V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
+            X_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
+            U_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
+            V_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
 
-            string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
+            string number_string = pari.toGPSolve(X_coef_matrices, U_coef_matrices, V_coef_matrices, X_Vector, U_Vector, V_Vector);
             List<string> num_parsed = pari.VectorParserfromGP(number_string);
 
             // Each newline is widened to four blank lines so that the x and u entries line up
@@ -979,14 +979,14 @@ namespace Wasabi
             string B_Mat = "";
 
             //どのコイルが依存変数を持つのかが分からない状態で行列演算を済ませて,y'=Ax+Buを求めるのは不可能...
-            pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
+            pari.toGPSolve(X_coef_matrices, U_coef_matrices, V_coef_matrices, ref A_Mat, ref B_Mat);
 
             // Cleanup_Mat strips the leading "Mat" wrapper and line breaks from GP output
             // before the strings are fed back into GP or parsed.
             A_Mat = Cleanup_Mat(A_Mat);
             B_Mat = Cleanup_Mat(B_Mat);
             num_parsed = Cleanup_Mat(num_parsed);
-            pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
+            pari.toGPSolve_xdot_equals(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
 
 
             cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));
@@ -1036,7 +1036,7 @@ namespace Wasabi
                 eqLine xx = cal.termA_equals_any(tmp_eq_PD_List[zero_current_Indexer[i].i_eqList], 
                         new term("v_" + zero_current_Indexer[i].node_name, 1, "1"));
                 tmp_eq_PD_List[zero_current_Indexer[i].i_eqList] = xx;
-                cal.subsitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
+                cal.substitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
             }
 
             for (int i = 0; i < tmp_eq_PD_List.Count; i++)
@@ -1063,7 +1063,7 @@ namespace Wasabi
 
                     // When the term cancels out of both sides, the equation is rebuilt without
                     // that node's voltage and the same node is examined again via i--. The loop
-                    // only terminates if can_cancell eventually stops reporting a cancellable
+                    // only terminates if can_cancel eventually stops reporting a cancellable
                     // pair.
                     if (xx.left.Count == 0 && xx.right.Count == 0)
                     {
@@ -1079,7 +1079,7 @@ namespace Wasabi
                             //トポロジ的にありえない...
                             // R-左-R-左-左-...-R-左-R は存在しない...?!
                         }
-                        if (cal.can_cancell(tmp_eq_PD_List_new, critical))
+                        if (cal.can_cancel(tmp_eq_PD_List_new, critical))
                         {
                             eqLine fraction = new eqLine();
                             //update_eq
@@ -1108,7 +1108,7 @@ namespace Wasabi
                     // Indices recorded here are for equations already consumed by substitution;
                     // they are filtered out below rather than removed in place so that the stored
                     // indices stay valid.
-                    cal.subsitute(ref tmp_eq_PD_List_new, xx.left[0].element, xx.right);
+                    cal.substitute(ref tmp_eq_PD_List_new, xx.left[0].element, xx.right);
                     reduceds_node.Add(node_indexer[0].i_eqList);
                 }
             }
@@ -1138,7 +1138,7 @@ namespace Wasabi
                 new term("v_" + cal.vs_current_indexer[0].element_name, 1, "1"));
 
             cal.eq_KCL = x3;
-            cal.subsitute(ref tmp_eq_PD_List2, x3.left[0].element, x3.right);
+            cal.substitute(ref tmp_eq_PD_List2, x3.left[0].element, x3.right);
             //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
             tmp_eq_PD_List2.RemoveAt(cal.vs_current_indexer[0].index[0].i_eqList);
             cal.eq_PD_List = tmp_eq_PD_List2;
@@ -1150,7 +1150,7 @@ namespace Wasabi
             foreach (multi_element_indexer lawIndexer in cal.R_indexer)
             {
                 eqLine xx = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
-                cal.subsitute(ref tmp_eq_PD_List2_2, xx.left[0].element, xx.right);
+                cal.substitute(ref tmp_eq_PD_List2_2, xx.left[0].element, xx.right);
             }
 
             cal.eq_PD_List = tmp_eq_PD_List2_2;
@@ -1189,7 +1189,7 @@ namespace Wasabi
                                 "i_" + Rel,
                                 tmp_eq_KCL_List3[i_Calc_from_eqInList3],
                                 i_Calc_from_eqInList3);
-                            if (critical.Count == 2 && cal.can_cancell(tmp_eq_KCL_List3, critical))
+                            if (critical.Count == 2 && cal.can_cancel(tmp_eq_KCL_List3, critical))
                             {
                                 eqLine fraction = new eqLine();
 
@@ -1220,8 +1220,8 @@ namespace Wasabi
                         }
                         tmp_Indexs_of_Using_to_remove.Add(tmp_eqKCLlist3[0].i_eqList);
 
-                        cal.subsitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
-                        cal.subsitute(ref tmp_eq_KCL_List3, xx.left[0].element, xx.right);
+                        cal.substitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
+                        cal.substitute(ref tmp_eq_KCL_List3, xx.left[0].element, xx.right);
 
                         break;
                     }
@@ -1234,8 +1234,8 @@ namespace Wasabi
 
                 tmp_Indexs_of_Using_to_remove.Add(current_scale3[0].i_eqList);
 
-                cal.subsitute(ref tmp_eq_PD_List3, xxx.left[0].element, xxx.right);
-                cal.subsitute(ref tmp_eq_KCL_List3, xxx.left[0].element, xxx.right);
+                cal.substitute(ref tmp_eq_PD_List3, xxx.left[0].element, xxx.right);
+                cal.substitute(ref tmp_eq_KCL_List3, xxx.left[0].element, xxx.right);
 
             }
 
@@ -1272,14 +1272,14 @@ namespace Wasabi
             el.AddRange(cal.eq_PD_List);
             el.AddRange(cal.eq_KCL_List);
 
-            List<List<string>> X_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,0, false));
-            List<List<string>> U_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,1, false));
+            List<List<string>> X_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,0, false));
+            List<List<string>> U_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,1, false));
             // Here the third block uses vector kind 3, for current sources, where the
             // voltage-source path uses kind 2.
-            List<List<string>> V_coef_maricies = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,3, false));
+            List<List<string>> V_coef_matrices = cal.make_coef_matrix(el, cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,3, false));
 
             //上記の行列を統合が最初に行われる.
-            List<List<string>> Combine_Coef_Mat = cal.combine_3matrices(X_coef_maricies, U_coef_maricies, V_coef_maricies);
+            List<List<string>> Combine_Coef_Mat = cal.combine_3matrices(X_coef_matrices, U_coef_matrices, V_coef_matrices);
 
             Calculator.gpCommunicator pari = new Calculator.gpCommunicator(pari_gp, tmp_path);
 
@@ -1305,11 +1305,11 @@ namespace Wasabi
             List<String> X_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,0, false);
             List<String> U_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,1, false);
             List<String> V_Vector = cal.make_vector(cf.L_List, cf.C_List, cf.E_List, cf.I_List,3, false);
-            X_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
-            U_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
-            V_coef_maricies = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
+            X_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, 0, X_Vector.Count);
+            U_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count, U_Vector.Count);
+            V_coef_matrices = cal.ExtractFromMatrix(Combine_Coef_Mat_Matrix, X_Vector.Count + U_Vector.Count, V_Vector.Count);
 
-            string number_string = pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, X_Vector, U_Vector, V_Vector);
+            string number_string = pari.toGPSolve(X_coef_matrices, U_coef_matrices, V_coef_matrices, X_Vector, U_Vector, V_Vector);
             List<string> num_parsed = pari.VectorParserfromGP(number_string);
 
             text_x.Text = "\r\n" + cal.ToString(U_Vector).Replace("\r\n", "\r\n\r\n\r\n\r\n");
@@ -1319,12 +1319,12 @@ namespace Wasabi
             string A_Mat = "";
             string B_Mat = "";
 
-            pari.toGPSolve(X_coef_maricies, U_coef_maricies, V_coef_maricies, ref A_Mat, ref B_Mat);
+            pari.toGPSolve(X_coef_matrices, U_coef_matrices, V_coef_matrices, ref A_Mat, ref B_Mat);
 
             A_Mat = Cleanup_Mat(A_Mat);
             B_Mat = Cleanup_Mat(B_Mat);
             num_parsed = Cleanup_Mat(num_parsed);
-            pari.toGPSolve_xdot_eqauls(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
+            pari.toGPSolve_xdot_equals(Z_Matrix_tmp, num_parsed, ref A_Mat, ref B_Mat);
 
 
             cal.rA = pari.MatrixParserfromGP(Cleanup_Mat(A_Mat));

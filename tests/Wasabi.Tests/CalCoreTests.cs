@@ -124,12 +124,12 @@ namespace Wasabi.Tests
         }
 
         [Fact]
-        public void can_cancell_needs_opposite_signs_and_equal_scalars()
+        public void can_cancel_needs_opposite_signs_and_equal_scalars()
         {
             var eqs = new List<eqLine> { cal.Line_Parser("i_a + i_b = i_a"), cal.Line_Parser("i_a + i_b = R*i_a") };
 
-            Assert.True(cal.can_cancell(eqs, cal.findbyNameinEqList("i_a", eqs[0], 0)));
-            Assert.False(cal.can_cancell(eqs, cal.findbyNameinEqList("i_a", eqs[1], 1)));
+            Assert.True(cal.can_cancel(eqs, cal.findbyNameinEqList("i_a", eqs[0], 0)));
+            Assert.False(cal.can_cancel(eqs, cal.findbyNameinEqList("i_a", eqs[1], 1)));
         }
 
         [Fact]
