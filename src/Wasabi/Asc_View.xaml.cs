@@ -150,8 +150,8 @@ namespace Wasabi
                     _SYMBOL element = new _SYMBOL();
 
                     string[] split = ascfile[i].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    element.cordinate.X = int.Parse(split[2]);
-                    element.cordinate.Y = int.Parse(split[3]);
+                    element.coordinate.X = int.Parse(split[2]);
+                    element.coordinate.Y = int.Parse(split[3]);
                     element.type = split[1];
                     // The first character of the placement field is dropped and the rest is read
                     // as the angle in degrees. For example, "R90" gives 90, and "R0" gives 0.
@@ -193,8 +193,8 @@ namespace Wasabi
                     _FLAG flag = new _FLAG();
 
                     string[] split = ascfile[i].Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-                    flag.cordinate.X = int.Parse(split[1]);
-                    flag.cordinate.Y = int.Parse(split[2]);
+                    flag.coordinate.X = int.Parse(split[1]);
+                    flag.coordinate.Y = int.Parse(split[2]);
                     // The name is the fourth field. Only flags named "0" are drawn, as ground
                     // symbols, in DrawLine.
                     flag.name = split[3];
@@ -252,8 +252,8 @@ namespace Wasabi
                 arrow.Foreground = Element_Pin_Color;
                 // The Canvas attached Left and Top properties are never set, so each child is
                 // positioned by the left and top of its Margin, measured from the canvas corner.
-                arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2, 0, 0);
+                arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2, 0, 0);
 
                 #region Voltage
                 if (Element[i].type == "voltage")
@@ -264,8 +264,8 @@ namespace Wasabi
                     ele.Stroke = Element_Color;
                     ele.StrokeThickness = 5;
 
-                    arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2+5
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2-15, 0, 0);
+                    arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2+5
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2-15, 0, 0);
 
 
                     
@@ -281,38 +281,38 @@ namespace Wasabi
                     switch (Element[i].rotate)
                     {
                         case 0:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 -ele.Width/2 -41
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height /6 +20, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2  - 10
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 -ele.Width/2 -41
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height /6 +20, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2  - 10
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
 
                             break;
                         case 90:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6 -20, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 +5 - 35
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6-41-5, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 +5, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6 -20, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 +5 - 35
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6-41-5, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 +5, 0, 0);
                             break;
                         case 270:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + ele.Width / 4
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height +13+120, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20+60
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height +10, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2  +25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 +20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + ele.Width / 4
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height +13+120, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20+60
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height +10, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2  +25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 +20, 0, 0);
 
                             break;
                         default:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height-82-15, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20+ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 +10
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 -20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height-82-15, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20+ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 +10
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 -20, 0, 0);
 
                             break;
 
@@ -336,41 +336,41 @@ namespace Wasabi
                     ele.Height = 82;
                     ele.Stroke = Element_Color;
                     ele.StrokeThickness = 5;
-                    arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 5
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
+                    arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 5
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
 
                     switch (Element[i].rotate)
                     {
                         case 0:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 0, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2-41
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6 +20, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2  - 10
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height /6+20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 0, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2-41
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6 +20, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2  - 10
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height /6+20, 0, 0);
 
                             break;
                         case 90:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 +20+20
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 20, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5 - 35
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 41 - 5, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 5, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 +20+20
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 20, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5 - 35
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 41 - 5, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 5, 0, 0);
                             break;
                         case 270:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + ele.Width / 4-20
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height + 13+120, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20+60
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height + 10, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + ele.Width / 4-20
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height + 13+120, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20+60
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height + 10, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 20, 0, 0);
 
                             break;
                         default:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + ele.Width / 2, Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height - 82, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20 + ele.Width / 2, Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 10, Element[i].cordinate.Y + ActualSize.Y / 2 - 20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + ele.Width / 2, Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height - 82, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20 + ele.Width / 2, Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 10, Element[i].coordinate.Y + ActualSize.Y / 2 - 20, 0, 0);
 
                             break;
 
@@ -390,44 +390,44 @@ namespace Wasabi
                     ele.Height = 82;
                     ele.Stroke = Element_Color;
                     ele.StrokeThickness = 5;
-                    arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 5
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
+                    arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 5
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
 
                     switch (Element[i].rotate)
                     {
                         case 0:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 - 41
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 - 41
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + ele.Height / 6 + 20, 0, 0);
 
                             break;
                         case 90:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 20, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5 - 35
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 41 - 5, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 20
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 20, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - ele.Width / 2 + 20 + 5 - 35
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - ele.Height / 6 - 41 - 5, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 20
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 15, 0, 0);
                             break;
                         case 270:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 +10
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 30, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 +15, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 +25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 15, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 +10
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 30, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 +15, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 +25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 15, 0, 0);
 
                             break;
                         default:
-                            ele.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 35
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 10, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 15, 0, 0);
-                            arrow.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 25
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 20, 0, 0);
+                            ele.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 35
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 10, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 15, 0, 0);
+                            arrow.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 25
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 20, 0, 0);
 
                             break;
 
@@ -463,36 +463,36 @@ namespace Wasabi
                     switch (Element[i].rotate)
                     {
                         case 0:
-                            ind.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 18 - 26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 58, 0, 0);
+                            ind.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 18 - 26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 58, 0, 0);
                             
                             tr_group.Children.Add(new ScaleTransform(scale, scale*0.8f, 0, 0));
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 20 - 26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 58, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 20 - 26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 58, 0, 0);
 
                             break;
                         case 90:
-                            ind.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 20 - 26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 58+25, 0, 0);
+                            ind.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 20 - 26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 58+25, 0, 0);
                             
                             tr_group.Children.Add(new ScaleTransform(scale, scale*0.8f, 0, 0));
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 20 - 26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 58+25, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 20 - 26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 58+25, 0, 0);
                             break;
                         case 180:
-                            ind.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20 + 26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 58, 0, 0);
+                            ind.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20 + 26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 58, 0, 0);
                             
                             tr_group.Children.Add(new ScaleTransform(scale, scale*0.8f, 0, 0));
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 20-26
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 58, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 20-26
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 58, 0, 0);
 
                             break;
                         default:
-                            ind.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 +58
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 26 +20, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 58
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 26 - 20, 0, 0);
+                            ind.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 +58
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 26 +20, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 58
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 26 - 20, 0, 0);
                             tr_group.Children.Add(new ScaleTransform(scale*0.8f, scale, 0, 0));
                             break;
 
@@ -523,32 +523,32 @@ namespace Wasabi
                     switch (Element[i].rotate)
                     {
                         case 0:
-                            ress.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 37.61 - 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 48, 0, 0);
+                            ress.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 37.61 - 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 48, 0, 0);
 
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 37.61 - 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 48, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 37.61 - 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 48, 0, 0);
 
                             break;
                         case 180:
-                            ress.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 48 - 8
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 48, 0, 0);
+                            ress.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 48 - 8
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 48, 0, 0);
 
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 48 - 8 - tx.FontSize
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 48 - tx.FontSize, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 48 - 8 - tx.FontSize
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 48 - tx.FontSize, 0, 0);
                             break;
                         case 90:
-                            ress.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 48
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 37.61 - 3, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 48 - tx.FontSize
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 37.61 - 3, 0, 0);
+                            ress.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 48
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 37.61 - 3, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 48 - tx.FontSize
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 37.61 - 3, 0, 0);
 
                             break;
                         default:
-                            ress.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 48
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 37.61 + 3, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 + 48
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 37.61 - 30, 0, 0);
+                            ress.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 48
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 37.61 + 3, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 + 48
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 37.61 - 30, 0, 0);
 
                             break;
 
@@ -580,32 +580,32 @@ namespace Wasabi
                     {
                         case 0:
                             // 66/2 and 36/2 are integer divisions, giving 33 and 18.
-                            cap.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 66/2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 36/2, 0, 0);
+                            cap.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 66/2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 36/2, 0, 0);
 
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 66/2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 36/2, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 66/2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 36/2, 0, 0);
 
                             break;
                         case 90:
-                            cap.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 65
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 33, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 16 - tx.FontSize
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 36/2 - tx.FontSize, 0, 0);
+                            cap.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 65
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 33, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 16 - tx.FontSize
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 36/2 - tx.FontSize, 0, 0);
 
                             break;
                         case 180:
-                            cap.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 16 - 25 - 5 - 2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 54 - 24, 0, 0);
+                            cap.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 16 - 25 - 5 - 2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 54 - 24, 0, 0);
 
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 33
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 + 18 - 24, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 33
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 + 18 - 24, 0, 0);
                             break;
                         default:
-                            cap.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 3
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 33 - 15, 0, 0);
-                            tx.Margin = new Thickness(Element[i].cordinate.X + ActualSize.X / 2 - 66/2+tx.FontSize*2
-                                                    , Element[i].cordinate.Y + ActualSize.Y / 2 - 18-tx.FontSize*2, 0, 0);
+                            cap.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 3
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 33 - 15, 0, 0);
+                            tx.Margin = new Thickness(Element[i].coordinate.X + ActualSize.X / 2 - 66/2+tx.FontSize*2
+                                                    , Element[i].coordinate.Y + ActualSize.Y / 2 - 18-tx.FontSize*2, 0, 0);
 
                             break;
 
@@ -647,8 +647,8 @@ namespace Wasabi
                     // A stroke of 3 / 0.5 = 6 appears 3 wide after the half-size scale.
                     gnd.StrokeThickness = 3 / scale;
 
-                    gnd.Margin = new Thickness(Flag[i].cordinate.X + ActualSize.X / 2 - 25.88
-                                            , Flag[i].cordinate.Y + ActualSize.Y / 2 - 16.75+5, 0, 0);
+                    gnd.Margin = new Thickness(Flag[i].coordinate.X + ActualSize.X / 2 - 25.88
+                                            , Flag[i].coordinate.Y + ActualSize.Y / 2 - 16.75+5, 0, 0);
 
                     MainCanvas.Children.Add(gnd);
                 }

@@ -21,7 +21,7 @@ namespace Wasabi
     /// </summary>
     class _SYMBOL
     {
-        public Point cordinate;
+        public Point coordinate;
         public String type = "";
         public String name = "";
         public int rotate;
@@ -30,12 +30,12 @@ namespace Wasabi
         {
             type="";
             name="";
-            cordinate = new Point();
+            coordinate = new Point();
             rotate = 0;
         }
-        public _SYMBOL(Point _cordinate,String _type,String _name,int _rotate=0)
+        public _SYMBOL(Point _coordinate,String _type,String _name,int _rotate=0)
         {
-            cordinate = _cordinate;
+            coordinate = _coordinate;
             type = _type;
             name = _name;
             rotate = _rotate;
@@ -47,16 +47,16 @@ namespace Wasabi
     /// </summary>
     class _FLAG
     {
-        public Point cordinate;
+        public Point coordinate;
         public String name = "";
         public _FLAG()
         {
             name = "";
-            cordinate = new Point();
+            coordinate = new Point();
         }
-        public _FLAG(Point _cordinate, String _name)
+        public _FLAG(Point _coordinate, String _name)
         {
-            cordinate = _cordinate;
+            coordinate = _coordinate;
             name = _name;
         }
     }
