@@ -31,7 +31,6 @@ namespace Wasabi
     /// </summary>
     public partial class MainWindow : Window
     {
-        private readonly string input_file = "analysis_of_the_circuit";
         private readonly string config_file = System.Windows.Forms.Application.StartupPath + "\\config.conf";
         private readonly string symcore = System.Windows.Forms.Application.StartupPath + "\\symcore.exe";
 
@@ -72,7 +71,7 @@ namespace Wasabi
             Microsoft.Win32.OpenFileDialog ofd = new OpenFileDialog();
             ofd.Filter = extension;
             bool? res = ofd.ShowDialog();
-            if (res == true && res != null)
+            if (res == true)
             {
                 result = ofd.FileName;
             }
@@ -148,7 +147,7 @@ namespace Wasabi
             ofd.Filter = extension;
             bool? res = ofd.ShowDialog();
 
-            if (res == true && res != null)
+            if (res == true)
             {
                 System.IO.File.WriteAllText(ofd.FileName, content);
             }
@@ -252,8 +251,6 @@ namespace Wasabi
 
         private void btn_do_Click(object sender, RoutedEventArgs e)
         {
-            ResourceManager rm = new ResourceManager("Resources", Assembly.GetExecutingAssembly());
-
             if (textBox1.Text == "")
             {
                 BlurEF();
@@ -572,14 +569,11 @@ namespace Wasabi
                 dw.Show();
                 
                 //ここまでの記述で,パラメータを選ぶことができる
-                List<SymbolValue> rt_dot = new List<SymbolValue>();
-                string number_string1 = "";
                 DebugWrite("回路方程式の解を算出の準備(1/2)");
                 //まず,依存ベクトルはフリーの1次結合で表現される.
 
                 //依存パラメータの1次結合...
-                string gp_matlab_answerer1 = pari.cmd_to_GP(pari.tmp_Full_Path, "G*C", String.Format("G={0};C={1};", pari.toGPMatrix(L_element, false), pari.toGPMatrix(Free_Vector_List, false)));
-                number_string1 = gp_matlab_answerer1;
+                string number_string1 = pari.cmd_to_GP(pari.tmp_Full_Path, "G*C", String.Format("G={0};C={1};", pari.toGPMatrix(L_element, false), pari.toGPMatrix(Free_Vector_List, false)));
                 //ひとまず,依存変数と自由変数を行列から再构成する
                 List<String> num_parsed1 = pari.VectorParserfromGP(number_string1);
                 List<Expression> exs1 = new List<Expression>();
@@ -781,16 +775,10 @@ namespace Wasabi
             }
             List<string> ind = new List<string>();
             // Each symbol named in exs is skipped, and the rest label the GP results in order.
-            bool work = false;
             for (int i = 0; i < cf.Symbol_List.Count; i++)
             {
                 if (exs.Split(',').Contains(cf.Symbol_List[i]))
                 {
-                    work = true;
-                }
-                if (work == true)
-                {
-                    work = false;
                     continue;
                 }
                 ind.Add(cf.Symbol_List[i]);
@@ -812,10 +800,6 @@ namespace Wasabi
 
         private void Calculate_As_Vs_existed(Calculator.CalFile cf, String pari_gp, string tmp_path)
         {
-            //初回計算時に,電位差の定義だけを方程式として定義する
-            Calculator.CalCore tmp = new Calculator.CalCore(cf.Std_FSharp, cf.FSharp_Std);
-            tmp.build_eq_PD(cf.eq_Potential_Def);
-            tmp.build_eq_KCL(cf.eq_KCL);
             //N-1個の方程式は欠損している
 
             //手動で上記の,KCLにあるのとまったく同じN-1個の枝電圧を探して定義する.
@@ -1005,10 +989,6 @@ namespace Wasabi
 
         private void Calculate_As_Is_existed(Calculator.CalFile cf, String pari_gp, string tmp_path)
         {
-            //初回計算時に,電位差の定義だけを方程式として定義する
-            Calculator.CalCore tmp = new Calculator.CalCore(cf.Std_FSharp, cf.FSharp_Std);
-            tmp.build_eq_PD(cf.eq_Potential_Def);
-            tmp.build_eq_KCL(cf.eq_KCL);
             //N-1個の方程式は欠損している
 
 
@@ -1357,8 +1337,7 @@ namespace Wasabi
             {
                 // Only the first three characters are removed, and only when "Mat" occurs anywhere
                 // in the string, so the wrapper is assumed to be a prefix.
-                string s = mat.Remove(0, "Mat".Count());
-                return s.Replace("\r", "").Replace("\n", "");
+                return mat.Remove(0, "Mat".Count()).Replace("\r", "").Replace("\n", "");
             }
             return mat.Replace("\r", "").Replace("\n", "");
         }
@@ -1417,7 +1396,7 @@ namespace Wasabi
 
             saveFileDialog(sb.ToString(), "MATLAB File | *.m");
 
-            ReplaceMsg(cf.L_List.Count == 0 ? false : true);
+            ReplaceMsg(cf.L_List.Count != 0);
         }
 
         /// <summary>
@@ -1483,7 +1462,7 @@ namespace Wasabi
             tex.Owner = this;
             tex.Show();
 
-            ReplaceMsg(cf.L_List.Count == 0 ? false : true);
+            ReplaceMsg(cf.L_List.Count != 0);
         }
 
         private void btn_tex_Click(object sender, RoutedEventArgs e)
@@ -1524,7 +1503,7 @@ namespace Wasabi
             tex.Owner = this;
             tex.Show();
 
-            ReplaceMsg(cf.L_List.Count == 0 ? false : true);
+            ReplaceMsg(cf.L_List.Count != 0);
         }
 
 
@@ -1777,7 +1756,7 @@ namespace Wasabi
 
             saveFileDialog(sb.ToString(), "Scilab File | *.sce");
 
-            ReplaceMsg(cf.L_List.Count == 0 ? false : true);
+            ReplaceMsg(cf.L_List.Count != 0);
         }
 
         /// <summary>
