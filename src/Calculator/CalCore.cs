@@ -160,7 +160,7 @@ namespace Calculator
                     break;
 
                 case '-':
-                    _sign = -1; ;
+                    _sign = -1;
                     break;
 
                 default:
@@ -977,7 +977,7 @@ namespace Calculator
                 A_matrix.Add(tmp);
             }
 
-            string beginning_part_of_r_equation = gp.GetPariMatrix(A_matrix,"-1","G11"); ;
+            string beginning_part_of_r_equation = gp.GetPariMatrix(A_matrix,"-1","G11");
 
 
             //combine m = B*w
@@ -1469,11 +1469,6 @@ namespace Calculator
         public List<List<string>> make_CoefMatrix_of_Z(List<string> _L, List<string> _C, List<string> _E, List<string> _Z)
         {
             List<List<string>> ret = new List<List<string>>();
-            int _i_zo = 0;
-            _i_zo += _L.Count;
-            _i_zo += _C.Count;
-
-            _i_zo += _E.Count;
 
             //Zを要素ごとに回していく
             for (int i = 0; i < _Z.Count; i++) {

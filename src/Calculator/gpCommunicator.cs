@@ -132,7 +132,7 @@ namespace Calculator
             }
 
             string A = toGPMatrix(matrix, false);
-            string tmp = string.Format("matrank(A)");
+            string tmp = "matrank(A)";
 
             // The matrix is passed as the definition part (A=...) and matrank(A) as the expression
             // written to the file.
@@ -173,11 +173,7 @@ namespace Calculator
         public int getRank(List<List<string>> mat, string except_List = "-1")
         {
             string A = GetPariMatrix(mat, except_List, "A");
-            string tmp = string.Format("matrank(Mat(A))");
-            // This string has no backslashes, so the Replace leaves it unchanged.
-            tmp = tmp.Replace("\\", @"\\");
-
-            return int.Parse(cmd_to_GP(tmp_path + tmp_rank, tmp, A));
+            return int.Parse(cmd_to_GP(tmp_path + tmp_rank, "matrank(Mat(A))", A));
         }
 
         public string getDet_CMD(List<List<string>> matrix, string matrix_as, string eq)
@@ -412,13 +408,11 @@ namespace Calculator
         /// </summary>
         public string cmd_to_GP(string _cmd, string _def = "")
         {
-            string result_Path = tmp_Full_Path;
-
-            string tmp = string.Format("{0};write(\"{1}\",{2});", _def, result_Path, _cmd);
+            string tmp = string.Format("{0};write(\"{1}\",{2});", _def, tmp_Full_Path, _cmd);
             
             tmp = tmp.Replace("\\", @"\\");
 
-            System.IO.File.Delete(result_Path);
+            System.IO.File.Delete(tmp_Full_Path);
 
             System.IO.File.Delete(tmp_cmd_file);
 
@@ -437,12 +431,12 @@ namespace Calculator
             gp.WaitForExit();
             gp.Close();
 
-            if (!System.IO.File.Exists(result_Path))
+            if (!System.IO.File.Exists(tmp_Full_Path))
             {
                 throw new Exception();
             }
 
-            return System.IO.File.ReadAllText(result_Path).Replace("\r", "").Replace("\n", "");
+            return System.IO.File.ReadAllText(tmp_Full_Path).Replace("\r", "").Replace("\n", "");
         }
 
         public void toGPSolve(List<List<string>> _K1, List<List<string>> _K2, List<List<string>> _K3, ref string C, ref string D)
@@ -743,7 +737,6 @@ namespace Calculator
         /// </summary>
         public String SearchIndex(List<string> All_Variable, List<string> variable) 
         {
-            string p ="";
             string indexof = "";
             int num = -1;
             for (int i= 0; i < variable.Count(); i++ ) 
@@ -751,8 +744,7 @@ namespace Calculator
                 num = All_Variable.IndexOf(variable[i]);
                 if (num != -1)
                 {
-                    p = num.ToString();
-                    indexof = indexof + p + ",";
+                    indexof = indexof + num + ",";
                 }
             }
             // This removes the trailing ",". If no name was found, "-1" keeps every column.
@@ -979,7 +971,6 @@ namespace Calculator
             // This is a new list, but it holds the same row objects, so the rows of mat are
             // shared, not copied.
             List<List<string>> mat_copy = new List<List<string>>();
-            mat_copy.Clear();
 
             foreach(List<string> row in mat)
             {
@@ -1015,7 +1006,6 @@ namespace Calculator
         public List<List<string>> Build_FullRowRank(List<List<string>> mat, List<int> removed_index)
         {
             List<List<string>> mat_copy = new List<List<string>>();
-            mat_copy.Clear();
 
             foreach (List<string> row in mat)
             {

@@ -28,7 +28,7 @@ namespace Wasabi
             MaximaCOM maximaRatsimp = new MaximaCOM();
             maximaRatsimp.in_tmpfile_Path = "C:\\App\\in1.txt";
             maximaRatsimp.out_tmpfile_Path = "C:\\App\\out1.txt";
-            maximaRatsimp.Maxima_Path = "C:\\Program Files (x86)\\Maxima-5.34.1\\bin\\maxima.bat"; ;
+            maximaRatsimp.Maxima_Path = "C:\\Program Files (x86)\\Maxima-5.34.1\\bin\\maxima.bat";
             maximaRatsimp.Init_maxima();
 
             List<Expression> ret = new List<Expression>();
