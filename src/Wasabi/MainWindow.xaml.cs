@@ -485,19 +485,19 @@ namespace Wasabi
             // Every resistor defaults to its current as the free variable. Resistors on the
             // spanning tree are switched to their voltage, so each resistor contributes exactly
             // one entry.
-            Dictionary<String, String> bmf = new Dictionary<String, String>();
+            Dictionary<String, String> R_free_variable = new Dictionary<String, String>();
             for (int i = 0; i < cf.R_List.Count; i++)
             {
-                bmf.Add(cf.R_List[i], "i_" + cf.R_List[i]);
+                R_free_variable.Add(cf.R_List[i], "i_" + cf.R_List[i]);
             }
             for (int i = 0; i < mstEdges.Count; i++)
             {
                 if (mstEdges[i].type == Calculator.CalFile.terminal_components.Components.Resistor)
                 {
-                    bmf[mstEdges[i].component_name] = "v_" + mstEdges[i].component_name;
+                    R_free_variable[mstEdges[i].component_name] = "v_" + mstEdges[i].component_name;
                 }
             }
-            foreach (KeyValuePair<string, string> p in bmf)
+            foreach (KeyValuePair<string, string> p in R_free_variable)
             {
                 d_List.Add(p.Value);
             }
@@ -821,8 +821,8 @@ namespace Wasabi
                 List<_indexer> indexer = cal.findbyNameinEqList(tmp_eq_PD_List, "v_" + element_name);
                 if (indexer.Count != 0)
                 {
-                    eqLine xx = cal.termA_equals_any(tmp_eq_PD_List[indexer[0].i_eqList], new term("v_" + element_name, 1, "1"));
-                    cal.substitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
+                    eqLine solved = cal.termA_equals_any(tmp_eq_PD_List[indexer[0].i_eqList], new term("v_" + element_name, 1, "1"));
+                    cal.substitute(ref tmp_eq_PD_List, solved.left[0].element, solved.right);
                     //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
                     tmp_eq_PD_List.RemoveAt(indexer[0].i_eqList);
                 }
@@ -839,10 +839,10 @@ namespace Wasabi
                 cal.findVsCurrentInKCLEq(cal.eq_KCL_List, cf.V_List, i);
 
                 List<eqLine> tmp_eq_KCL_List = (List<eqLine>)Calculator.DeepCopyUtils.DeepCopy(cal.eq_KCL_List);
-                eqLine xx = cal.termA_equals_any(cal.eq_KCL_List[cal.vs_current_indexer[0].index[0].i_eqList], new term("i_" + cal.vs_current_indexer[0].element_name, 1, "1"));
+                eqLine solved = cal.termA_equals_any(cal.eq_KCL_List[cal.vs_current_indexer[0].index[0].i_eqList], new term("i_" + cal.vs_current_indexer[0].element_name, 1, "1"));
 
-                cal.eq_KCL = xx;
-                cal.substitute(ref tmp_eq_KCL_List, xx.left[0].element, xx.right);
+                cal.eq_KCL = solved;
+                cal.substitute(ref tmp_eq_KCL_List, solved.left[0].element, solved.right);
                 //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
                 tmp_eq_KCL_List.RemoveAt(cal.vs_current_indexer[0].index[0].i_eqList);
                 cal.eq_KCL_List = (List<eqLine>)Calculator.DeepCopyUtils.DeepCopy(tmp_eq_KCL_List);
@@ -859,8 +859,8 @@ namespace Wasabi
             // used.
             foreach (multi_element_indexer lawIndexer in cal.R_indexer)
             {
-                eqLine xx = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
-                cal.substitute(ref tmp_eq_PD_List2, xx.left[0].element, xx.right);
+                eqLine solved = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
+                cal.substitute(ref tmp_eq_PD_List2, solved.left[0].element, solved.right);
             }
 
             cal.eq_PD_List = tmp_eq_PD_List2;
@@ -877,12 +877,12 @@ namespace Wasabi
                 if (tmp_eqKCLlist.Count != 0)
                 {
                     int i_Calc_from_eqInList = tmp_eqKCLlist[0].i_eqList;
-                    eqLine xx = cal.termA_equals_any(tmp_eq_KCL_List2[i_Calc_from_eqInList], new term("i_" + Rel, 1, "1"));
+                    eqLine solved = cal.termA_equals_any(tmp_eq_KCL_List2[i_Calc_from_eqInList], new term("i_" + Rel, 1, "1"));
 
                     tmp_Indexs_of_Using_to_remove.Add(tmp_eqKCLlist[0].i_eqList);
 
-                    cal.substitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
-                    cal.substitute(ref tmp_eq_KCL_List2, xx.left[0].element, xx.right);
+                    cal.substitute(ref tmp_eq_PD_List3, solved.left[0].element, solved.right);
+                    cal.substitute(ref tmp_eq_KCL_List2, solved.left[0].element, solved.right);
                 }
             }
             List<eqLine> Done_eq_KCL_List = new List<eqLine>();
@@ -1013,10 +1013,10 @@ namespace Wasabi
 
             for (int i = 0; i < zero_current_Indexer.Count; i++)
             {
-                eqLine xx = cal.termA_equals_any(tmp_eq_PD_List[zero_current_Indexer[i].i_eqList], 
+                eqLine solved = cal.termA_equals_any(tmp_eq_PD_List[zero_current_Indexer[i].i_eqList], 
                         new term("v_" + zero_current_Indexer[i].node_name, 1, "1"));
-                tmp_eq_PD_List[zero_current_Indexer[i].i_eqList] = xx;
-                cal.substitute(ref tmp_eq_PD_List, xx.left[0].element, xx.right);
+                tmp_eq_PD_List[zero_current_Indexer[i].i_eqList] = solved;
+                cal.substitute(ref tmp_eq_PD_List, solved.left[0].element, solved.right);
             }
 
             for (int i = 0; i < tmp_eq_PD_List.Count; i++)
@@ -1026,7 +1026,7 @@ namespace Wasabi
                 tmp_eq_PD_List_new.Add(tmp_eq_PD_List[i]);
             }
 
-            List<int> reduceds_node = new List<int>();//削除対象
+            List<int> reduced_nodes = new List<int>();//削除対象
             List<eqLine> filled_eq = new List<eqLine>();
 
 
@@ -1038,14 +1038,14 @@ namespace Wasabi
                     cal.findbyNameinEqList(tmp_eq_PD_List_new, "v_" + cal.node_element_List[zero_current_Indexer.Count + i]);
                 if (node_indexer.Count != 0)
                 {
-                    eqLine xx = cal.termA_equals_any(tmp_eq_PD_List_new[node_indexer[0].i_eqList],
+                    eqLine solved = cal.termA_equals_any(tmp_eq_PD_List_new[node_indexer[0].i_eqList],
                         new term("v_" + cal.node_element_List[zero_current_Indexer.Count + i], 1, "1"));
 
                     // When the term cancels out of both sides, the equation is rebuilt without
                     // that node's voltage and the same node is examined again via i--. The loop
                     // only terminates if can_cancel eventually stops reporting a cancellable
                     // pair.
-                    if (xx.left.Count == 0 && xx.right.Count == 0)
+                    if (solved.left.Count == 0 && solved.right.Count == 0)
                     {
 
                         List<_indexer> critical =
@@ -1088,8 +1088,8 @@ namespace Wasabi
                     // Indices recorded here are for equations already consumed by substitution;
                     // they are filtered out below rather than removed in place so that the stored
                     // indices stay valid.
-                    cal.substitute(ref tmp_eq_PD_List_new, xx.left[0].element, xx.right);
-                    reduceds_node.Add(node_indexer[0].i_eqList);
+                    cal.substitute(ref tmp_eq_PD_List_new, solved.left[0].element, solved.right);
+                    reduced_nodes.Add(node_indexer[0].i_eqList);
                 }
             }
 
@@ -1099,7 +1099,7 @@ namespace Wasabi
             // RemoveAt, so the earlier indices do not shift.
             for (int i = 0; i < tmp_eq_PD_List_new.Count; i++)
             {
-                if (cal.indexInlist(reduceds_node, i))
+                if (cal.indexInlist(reduced_nodes, i))
                     continue;
                 filled_eq.Add(tmp_eq_PD_List_new[i]);
             }
@@ -1114,11 +1114,11 @@ namespace Wasabi
 
             // Only the first current-source entry is eliminated. Circuits with more than one
             // current source were already reported as unsupported before this call.
-            eqLine x3 = cal.termA_equals_any(cal.eq_PD_List[cal.vs_current_indexer[0].index[0].i_eqList],
+            eqLine solved_source = cal.termA_equals_any(cal.eq_PD_List[cal.vs_current_indexer[0].index[0].i_eqList],
                 new term("v_" + cal.vs_current_indexer[0].element_name, 1, "1"));
 
-            cal.eq_KCL = x3;
-            cal.substitute(ref tmp_eq_PD_List2, x3.left[0].element, x3.right);
+            cal.eq_KCL = solved_source;
+            cal.substitute(ref tmp_eq_PD_List2, solved_source.left[0].element, solved_source.right);
             //右辺と左辺を書き換えて代入し替えたらその式は不要なので,タブごと消してあげる
             tmp_eq_PD_List2.RemoveAt(cal.vs_current_indexer[0].index[0].i_eqList);
             cal.eq_PD_List = tmp_eq_PD_List2;
@@ -1129,8 +1129,8 @@ namespace Wasabi
 
             foreach (multi_element_indexer lawIndexer in cal.R_indexer)
             {
-                eqLine xx = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
-                cal.substitute(ref tmp_eq_PD_List2_2, xx.left[0].element, xx.right);
+                eqLine solved = cal.termA_equals_any(cal.eq_LAW_List[lawIndexer.index[0].i_eqList], new term("v_" + lawIndexer.element_name, 1, "1"));
+                cal.substitute(ref tmp_eq_PD_List2_2, solved.left[0].element, solved.right);
             }
 
             cal.eq_PD_List = tmp_eq_PD_List2_2;
@@ -1159,11 +1159,11 @@ namespace Wasabi
                         }
 
                         int i_Calc_from_eqInList3 = tmp_eqKCLlist3[0].i_eqList;
-                        eqLine xx = cal.termA_equals_any(
+                        eqLine solved = cal.termA_equals_any(
                             tmp_eq_KCL_List3[i_Calc_from_eqInList3],
                             new term("i_" + Rel, 1, "1"));
 
-                        if (xx.left.Count == 0 && xx.right.Count == 0)
+                        if (solved.left.Count == 0 && solved.right.Count == 0)
                         {
                             List<_indexer> critical = cal.findbyNameinEqList(
                                 "i_" + Rel,
@@ -1200,22 +1200,22 @@ namespace Wasabi
                         }
                         tmp_Indexs_of_Using_to_remove.Add(tmp_eqKCLlist3[0].i_eqList);
 
-                        cal.substitute(ref tmp_eq_PD_List3, xx.left[0].element, xx.right);
-                        cal.substitute(ref tmp_eq_KCL_List3, xx.left[0].element, xx.right);
+                        cal.substitute(ref tmp_eq_PD_List3, solved.left[0].element, solved.right);
+                        cal.substitute(ref tmp_eq_KCL_List3, solved.left[0].element, solved.right);
 
                         break;
                     }
                     continue;
                 }
 
-                eqLine xxx = cal.termA_equals_any(
+                eqLine solved_single = cal.termA_equals_any(
                     tmp_eq_KCL_List3[current_scale3[0].i_eqList],
                     new term("i_" + Rel, 1, "1"));
 
                 tmp_Indexs_of_Using_to_remove.Add(current_scale3[0].i_eqList);
 
-                cal.substitute(ref tmp_eq_PD_List3, xxx.left[0].element, xxx.right);
-                cal.substitute(ref tmp_eq_KCL_List3, xxx.left[0].element, xxx.right);
+                cal.substitute(ref tmp_eq_PD_List3, solved_single.left[0].element, solved_single.right);
+                cal.substitute(ref tmp_eq_KCL_List3, solved_single.left[0].element, solved_single.right);
 
             }
 
