@@ -1263,7 +1263,7 @@ namespace Calculator
         }
 
         /// <summary>
-        /// Optimieze the node list.
+        /// Optimizes the node list.
         /// </summary>
         public void optimaize_node_list(List<_node_indexer> ni)
         {

@@ -57,7 +57,7 @@ namespace Calculator
         public static Matrix<double> RemoveColumnAt(Matrix<double> mat, string except_List = "")
         {
             //間違えずにremoveするために後ろから消す
-            List<int> ex_lisstIndex = new List<int>();
+            List<int> ex_listIndex = new List<int>();
             // Empty entries are skipped, so "" removes nothing and the full matrix's rank is
             // compared with itself.
             string[] Array_list_free = (except_List).Split(',');
@@ -68,16 +68,16 @@ namespace Calculator
                 {
                     continue;
                 }
-                ex_lisstIndex.Add(Int32.Parse(s));
+                ex_listIndex.Add(Int32.Parse(s));
             }
             // Columns are removed highest first so later indices stay valid; removing 1 before 3
             // would shift column 3 to 2. Duplicate indices would remove two different columns.
-            ex_lisstIndex.Sort((a, b) => b - a);
+            ex_listIndex.Sort((a, b) => b - a);
 
             Matrix<double> tmp = mat;
-            for (int i = 0; i < ex_lisstIndex.Count; i++)
+            for (int i = 0; i < ex_listIndex.Count; i++)
             {
-                tmp = tmp.RemoveColumn(ex_lisstIndex[i]);
+                tmp = tmp.RemoveColumn(ex_listIndex[i]);
             }
             return tmp;
         }
