@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using System.Windows.Media.Animation;
 using System.Windows.Media;
 using System.Globalization;
-using System.Resources;
 using System.Reflection;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
